@@ -1,0 +1,4 @@
+namespace AnimateItMobile.Droid.Audio
+{
+    public enum AudioRenderOutput { Signed16, Float32 };
+}

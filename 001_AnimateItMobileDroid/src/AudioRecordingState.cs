@@ -1,0 +1,9 @@
+namespace AnimateItMobile.Droid
+{
+    public enum AudioRecordingState
+    {
+        Stopped,
+        Recording,
+        Playing
+    }
+}

@@ -1,0 +1,43 @@
+using Android.Content;
+using Android.Views;
+using Android.Widget;
+using AnimateItMobile.Core.DataLayer;
+using AnimateItMobile.Core.ViewModel;
+using AnimateItMobile.Droid.ReactiveUIExtras;
+
+namespace AnimateItMobile.Droid.UI.Popups
+{
+    /// <summary>
+    /// Popup menu that picks the capture rotation, mapping each DisplayTransform value to one menu
+    /// item id.
+    /// </summary>
+    public static class FlipRotateMenu
+	{
+		private static ViewIdMapping<DisplayTransform> _mapping;
+
+		static FlipRotateMenu()
+		{
+            _mapping = new ViewIdMapping<DisplayTransform>();
+            _mapping.Add(DisplayTransform.None, Resource.Id.FlipRotateMenu_None);
+            _mapping.Add(DisplayTransform.Rotate90, Resource.Id.FlipRotateMenu_Rotate90);
+            _mapping.Add(DisplayTransform.Rotate180, Resource.Id.FlipRotateMenu_Rotate180);
+            _mapping.Add(DisplayTransform.Rotate270, Resource.Id.FlipRotateMenu_Rotate270);
+        }
+
+        public static void Show(Context context, View anchor, MenuInflater menuInflater, CameraSettingsViewModel viewModel)
+		{
+			var popup = new PopupMenu(context, anchor);
+			menuInflater.Inflate(Resource.Menu.rotateflipmenu, popup.Menu);
+			// The current orientation must have a mapping entry, otherwise FindItem finds no item
+			// to check.
+			popup.Menu.FindItem(_mapping.GetId(viewModel.CaptureOrientation)).SetChecked(true);
+			popup.MenuItemClick += (sender2, args2) =>
+			{
+			    // The menu item id is mapped back to a DisplayTransform, so only ids in the
+			    // mapping are valid here.
+			    viewModel.CaptureOrientation = _mapping.GetVMValue(args2.Item.ItemId);
+		    };
+		    popup.Show();
+		}
+	}
+}
