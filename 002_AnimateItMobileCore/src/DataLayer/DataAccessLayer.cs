@@ -35,6 +35,7 @@ namespace AnimateItMobile.Core.DataLayer
 		public void Dispose()
 		{
 			_storage.Dispose();
+			_ioDispatcher.Dispose();
 		}
 		#endregion IDisposable
 
@@ -686,7 +687,7 @@ namespace AnimateItMobile.Core.DataLayer
 			return _ioDispatcher.Invoke(() => {
 				using (var dbRef = _storage.Open(projectId)) {
 					var db = dbRef.Value;
-					var allFramesInClip = db.Table<Frame>().Where(x => x.clip_id == clipId).ToArray();
+					var allFramesInClip = db.Table<Frame>().Where(x => x.clip_id == clipId).OrderBy(x => x.frame_order).ToArray();
 					var result = new List<Tuple<AudioCue, int>>();
 					for (int i = 0; i < allFramesInClip.Length; i++) {
 						var frame = allFramesInClip[i];
@@ -730,7 +731,11 @@ namespace AnimateItMobile.Core.DataLayer
 		{
 			return _ioDispatcher.Invoke(() => {
 				using (var db = _storage.Open(projectId)) {
-					return db.Value.Get<Frame>(frameId).frame_order;
+					// The position in the clip: deleted frames leave gaps in frame_order.
+					var frame = db.Value.Get<Frame>(frameId);
+					var clipId = frame.clip_id;
+					var order = frame.frame_order;
+					return db.Value.Table<Frame>().Where(x => x.clip_id == clipId && x.frame_order < order).Count();
 				}
 			});
 		}
@@ -743,6 +748,9 @@ namespace AnimateItMobile.Core.DataLayer
 					var frame = db.Get<Frame>(frameId);
 					var oldOrder = frame.frame_order;
 					var clipId = frame.clip_id;
+					// The position becomes the order value of the frame now there, as deleted
+					// frames leave gaps in frame_order.
+					newIndex = db.Table<Frame>().Where(x => x.clip_id == clipId).OrderBy(x => x.frame_order).ToArray()[newIndex].frame_order;
 					frame.frame_order = newIndex;
 					db.Update(frame);
 					if (newIndex > oldOrder) {
@@ -785,6 +793,9 @@ namespace AnimateItMobile.Core.DataLayer
 				using (var dbRef = _storage.Open(projectId)) {
 					var db = dbRef.Value;
 					var origIdx = db.Get<Clip>(clipId).clip_order;
+					// The position becomes the order value of the clip now there, as deleted clips
+					// leave gaps in clip_order.
+					newIndex = db.Table<Clip>().OrderBy(x => x.clip_order).ToArray()[newIndex].clip_order;
 					db.Execute("update Clips set clip_order = ? where _id = ?", newIndex, clipId);
 					if (newIndex > origIdx) {
 						db.Execute("update Clips set clip_order = clip_order - 1 where clip_order > ? and clip_order <= ? and _id <> ?", origIdx, newIndex, clipId);

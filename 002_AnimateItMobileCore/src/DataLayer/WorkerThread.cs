@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Runtime.ExceptionServices;
 using System.Threading;
 
 namespace AnimateItMobile.Core.DataLayer
@@ -19,6 +20,7 @@ namespace AnimateItMobile.Core.DataLayer
             public Barrier barrier;
             public Func<object> action;
             public object result;
+            public Exception error;
         }
 
         public WorkerThread()
@@ -43,9 +45,16 @@ namespace AnimateItMobile.Core.DataLayer
                 // stored.
                 while (_workItems.TryDequeue(out WorkItem item))
                 {
-                    // An exception from the callback ends the worker thread, and the waiting
-                    // caller is never released.
-                    item.result = item.action();
+                    // An exception from the callback is handed to the waiting caller, which
+                    // throws it.
+                    try
+                    {
+                        item.result = item.action();
+                    }
+                    catch (Exception e)
+                    {
+                        item.error = e;
+                    }
                     item.barrier.SignalAndWait();
                 }
                 // Sleep(0) only yields, so an idle worker keeps spinning.
@@ -76,6 +85,8 @@ namespace AnimateItMobile.Core.DataLayer
             };
             _workItems.Enqueue(item);
             item.barrier.SignalAndWait();
+            if (item.error != null)
+                ExceptionDispatchInfo.Throw(item.error);
             return (T)item.result;
         }
 
@@ -102,6 +113,8 @@ namespace AnimateItMobile.Core.DataLayer
             };
             _workItems.Enqueue(item);
             item.barrier.SignalAndWait();
+            if (item.error != null)
+                ExceptionDispatchInfo.Throw(item.error);
         }
     }
 }

@@ -205,13 +205,13 @@ namespace AnimateItMobile.Core.ViewModel {
         // from every selected frame.
         int minIndex = SelectedIndices.Min();
         int actualFrameId = Frames[minIndex].FrameId;
-        _dataLayer.SetFrameAudioCue(_projectId, actualFrameId, audioClipId, TimeSpan.Zero);
+        _dataLayer.SetFrameAudioCue(_projectId, actualFrameId, audioClipId, TimeSpan.Zero, null);
       }
     }
 
     public void ClearAudioForSelection() {
       foreach (var frame in SelectedFrames) {
-        _dataLayer.SetFrameAudioCue(_projectId, frame.FrameId, null, TimeSpan.Zero);
+        _dataLayer.SetFrameAudioCue(_projectId, frame.FrameId, null, TimeSpan.Zero, null);
       }
     }
 

@@ -6,7 +6,6 @@ using System.Reactive.Subjects;
 using System.Threading;
 using AnimateItMobile.Core.CommandInterface;
 using AnimateItMobile.Core.DataLayer;
-using AnimateItMobile.Core.Images;
 using AnimateItMobile.Core.Util;
 using ReactiveUI;
 
@@ -304,7 +303,7 @@ namespace AnimateItMobile.Core.ViewModel.CaptureScreen
 
         private FrameViewModel CreateFrameViewModel(int frameId)
         {
-            return new FrameViewModel(_dataLayer, _projectId, frameId);
+            return new FrameViewModel(_dataLayer, _projectId, frameId, null);
         }
 
         /// <summary>
