@@ -37,10 +37,10 @@ namespace AnimateItMobile.Droid
 
             // No trims or offset and unit volume, so the clip plays as stored.
             var mix = new AudioPlaybackMixClip(audioClipId, 
-                                               startTrimDelta:TimeSpan.Zero, 
-                                               endTrimDelta:null, 
-                                               positionDelta:TimeSpan.Zero, 
-                                               volumeMultiplier:1.0f);
+                                               clipStartOffset:TimeSpan.Zero, 
+                                               maxDuration:null, 
+                                               timelineStart:TimeSpan.Zero, 
+                                               volume:1.0f);
             _session = new AudioSession(new[] { mix }, _sfm, _dataLayer, _projectId, () => _reachedEnd.OnNext(audioClipId));
             _session.Play();
         }

@@ -60,7 +60,7 @@ namespace AnimateItMobile.Droid
             {
                 using (var stream = DefaultBackgroundImages.GetImageStream(id))
                 {
-                    if (scale == BackgroundImageScale.Full)
+                    if (scale == BackgroundImageScale.Raw)
                     {
                         return BitmapFactory.DecodeStream(stream);
                     }

@@ -2,6 +2,7 @@ using System;
 using Android.Content;
 using Android.Media;
 using Android.Net;
+using Uri = Android.Net.Uri;
 
 namespace AnimateItMobile.Droid.ReactiveUIExtras
 {

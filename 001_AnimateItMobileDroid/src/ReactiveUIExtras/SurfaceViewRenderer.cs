@@ -2,6 +2,7 @@ using System;
 using Android.Opengl;
 using Javax.Microedition.Khronos.Egl;
 using Javax.Microedition.Khronos.Opengles;
+using EGLConfig = Javax.Microedition.Khronos.Egl.EGLConfig;
 
 
 namespace AnimateItMobile.Droid.ReactiveUIExtras

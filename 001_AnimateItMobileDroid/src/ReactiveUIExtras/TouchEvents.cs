@@ -11,7 +11,7 @@ namespace AnimateItMobile.Droid.ReactiveUIExtras
         /// Create an observable based on the touch events of an Android View
         /// </summary>
         /// <param name="view">View whose touch events should be used</param>
-        public static IObservable<bool> IsPressed(Android.Views.View view)
+        public static IObservable<bool> IsPressed(this Android.Views.View view)
         {
             // Store the state that we're tracking
             bool state = false;

@@ -38,15 +38,15 @@ namespace AnimateItMobile.Droid.FrameRenderer.OpenGLRendering
                     horizontal = false;
                     vertical = false;
                     break;
-                case DisplayTransform.FlippedHorizontally:
+                case DisplayTransform.FlipHorizontal:
                     horizontal = true;
                     vertical = false;
                     break;
-                case DisplayTransform.FlippedVertically:
+                case DisplayTransform.FlipVertical:
                     horizontal = false;
                     vertical = true;
                     break;
-                case DisplayTransform.FlippedHorisontallyVertically:
+                case DisplayTransform.Rotate180:
                     horizontal = true;
                     vertical = true;
                     break;

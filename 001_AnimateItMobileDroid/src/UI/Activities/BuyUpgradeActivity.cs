@@ -100,7 +100,7 @@ namespace AnimateItMobile.Droid.UI.Activities
         {
             base.OnCreate(savedInstanceState);
 
-            this.MakeFullscreen();
+            ActivityHelpers.MakeFullscreen(Window);
             this.MakeLandscape();
 
             var dataLayer = ((AnimationApp)Application).DataLayer;

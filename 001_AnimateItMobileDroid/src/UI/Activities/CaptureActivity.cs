@@ -96,7 +96,7 @@ namespace AnimateItMobile.Droid.UI.Activities
 			ActivityHelpers.MakeLandscape(this);
 			Window.AddFlags(WindowManagerFlags.KeepScreenOn);
 			
-			_bitmapCache = new BitmapCache(capacity: 5);
+			_bitmapCache = new BitmapCache(maxSize: 5);
 
 			_dataLayer = ((AnimationApp)Application).DataLayer;
 			// The caller must supply projectId as a byte array. A missing extra makes this throw,

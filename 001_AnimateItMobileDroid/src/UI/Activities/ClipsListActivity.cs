@@ -10,7 +10,6 @@ using AnimateItMobile.Core.ViewModel.ClipsScreen;
 using AnimateItMobile.Droid.ReactiveUIExtras;
 using ReactiveUI;
 using AnimateItMobile.Core.DataLayer;
-using AnimateItMobile.Droid.Ads;
 using AnimateItMobile.Droid.UI.Adapters;
 using AnimateItMobile.Droid.UI.Helpers;
 using Android.Views;

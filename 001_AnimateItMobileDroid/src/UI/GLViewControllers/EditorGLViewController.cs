@@ -4,6 +4,7 @@ using System.Linq;
 using Android.Opengl;
 using Javax.Microedition.Khronos.Egl;
 using Javax.Microedition.Khronos.Opengles;
+using EGLConfig = Javax.Microedition.Khronos.Egl.EGLConfig;
 using AnimateItMobile.Core.ViewModel;
 using AnimateItMobile.Droid.FrameRenderer;
 using AnimateItMobile.Droid.FrameRenderer.OpenGLRendering;

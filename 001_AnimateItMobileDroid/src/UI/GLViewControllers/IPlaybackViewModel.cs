@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using AnimateItMobile.Core.ViewModel;
-using AnimateItMobile.Core.Model;
 using AnimateItMobile.Core.Util;
 using AnimateItMobile.Droid.UI.Helpers;
 

@@ -6,6 +6,7 @@ using AnimateItMobile.Droid.FrameRenderer.OpenGLRendering;
 using AnimateItMobile.Droid.FrameRenderer;
 using Javax.Microedition.Khronos.Egl;
 using Javax.Microedition.Khronos.Opengles;
+using EGLConfig = Javax.Microedition.Khronos.Egl.EGLConfig;
 using AnimateItMobile.Droid.ReactiveUIExtras;
 
 namespace AnimateItMobile.Droid.UI.GLViewControllers

@@ -10,7 +10,7 @@ namespace AnimateItMobile.Droid.UI.Helpers
 {
     public static class ActivityHelpers
     {
-        public static void MakeLandscape(Activity activity)
+        public static void MakeLandscape(this Activity activity)
         {
             activity.RequestedOrientation = ScreenOrientation.Landscape;
         }
@@ -26,7 +26,7 @@ namespace AnimateItMobile.Droid.UI.Helpers
             MakeFullscreen(window.DecorView);
         }
 
-        public static void MakeFullscreen(View view)
+        public static void MakeFullscreen(this View view)
         {
             // API 19 is KitKat.
             if ((int)Build.VERSION.SdkInt >= 19)
@@ -39,7 +39,7 @@ namespace AnimateItMobile.Droid.UI.Helpers
         /// <summary>
         /// Maps the screen-size bucket to a name; any other or unset bucket gives "undefined".
         /// </summary>
-        public static string GetSizeName(Context context)
+        public static string GetSizeName(this Context context)
         {
             var screenLayout = context.Resources.Configuration.ScreenLayout;
             switch (screenLayout & ScreenLayout.SizeMask)

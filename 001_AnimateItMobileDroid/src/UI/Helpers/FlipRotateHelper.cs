@@ -15,13 +15,13 @@ namespace AnimateItMobile.Droid.UI.Helpers
     {
         public static float GetImageScaleX(DisplayTransform displayTransform)
         {
-            return displayTransform == DisplayTransform.None
+            return displayTransform == DisplayTransform.Normal
                    || displayTransform == DisplayTransform.FlipVertical ? 1 : -1;
         }
 
         public static float GetImageScaleY(DisplayTransform displayTransform)
         {
-            return displayTransform == DisplayTransform.None
+            return displayTransform == DisplayTransform.Normal
                    || displayTransform == DisplayTransform.FlipHorizontal ? 1 : -1;
         }
     }

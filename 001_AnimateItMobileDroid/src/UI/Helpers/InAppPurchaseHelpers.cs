@@ -3,6 +3,7 @@ using Android.Content;
 using AnimateItMobile.Core;
 using AnimateItMobile.Droid.Billing;
 using AnimateItMobile.Droid.ReactiveUIExtras;
+using AnimateItMobile.Droid.UI.Activities;
 using Microsoft.Azure.Mobile.Analytics;
 using System;
 using TwistedOak.Util;
@@ -28,7 +29,7 @@ namespace AnimateItMobile.Droid.UI.Helpers
             return ((AnimationApp)currentActivity.Application).ObfuscatedStorage.GetIsUpgraded();
         }
 
-        public static void OnIsUpgradedChanged(Activity currentActivity, Action<bool> handler)
+        public static void OnIsUpgradedChanged(this Activity currentActivity, Action<bool> handler)
         {
             ((AnimationApp)currentActivity.Application).ObfuscatedStorage.ObserveIsUpgraded(currentActivity, handler);
         }

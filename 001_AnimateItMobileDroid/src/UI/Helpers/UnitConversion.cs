@@ -4,7 +4,7 @@ namespace AnimateItMobile.Droid.UI.Helpers
 {
 	public static class UnitConversion
 	{
-		public static int DpToPixels (Context context, float dp)
+		public static int DpToPixels (this Context context, float dp)
 		{
 			float scale = context.Resources.DisplayMetrics.Density;
 			// Adding 0.5 rounds to the nearest pixel instead of truncating, e.g. 10 dp at density

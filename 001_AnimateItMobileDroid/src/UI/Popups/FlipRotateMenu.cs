@@ -18,10 +18,10 @@ namespace AnimateItMobile.Droid.UI.Popups
 		static FlipRotateMenu()
 		{
             _mapping = new ViewIdMapping<DisplayTransform>();
-            _mapping.Add(DisplayTransform.None, Resource.Id.FlipRotateMenu_None);
-            _mapping.Add(DisplayTransform.Rotate90, Resource.Id.FlipRotateMenu_Rotate90);
+            _mapping.Add(DisplayTransform.Normal, Resource.Id.FlipRotateMenu_None);
+            _mapping.Add(DisplayTransform.FlipHorizontal, Resource.Id.FlipRotateMenu_FlipHorizontal);
             _mapping.Add(DisplayTransform.Rotate180, Resource.Id.FlipRotateMenu_Rotate180);
-            _mapping.Add(DisplayTransform.Rotate270, Resource.Id.FlipRotateMenu_Rotate270);
+            _mapping.Add(DisplayTransform.FlipVertical, Resource.Id.FlipRotateMenu_FlipVertical);
         }
 
         public static void Show(Context context, View anchor, MenuInflater menuInflater, CameraSettingsViewModel viewModel)

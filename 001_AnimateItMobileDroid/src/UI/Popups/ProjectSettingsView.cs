@@ -69,8 +69,8 @@ namespace AnimateItMobile.Droid.UI.Popups
             this.Bind(ViewModel, vm => vm.FpsPercent, v => v.FrameRateSlider.Progress, observeBeats);
 
             var aspectMapping = new ViewIdMapping<ProjectAspectRatio>()
-                    .Add(ProjectAspectRatio.AspectRatio4by3, Resource.Id.RadioAspectSettings4by3)
-                    .Add(ProjectAspectRatio.AspectRatio16by9, Resource.Id.RadioAspectSettings16by9)
+                    .Add(ProjectAspectRatio.Standard, Resource.Id.RadioAspectSettings4by3)
+                    .Add(ProjectAspectRatio.Wide, Resource.Id.RadioAspectSettings16by9)
                 ;
 
             // Sets the initial radio selection before the handler is attached, so this first Check

@@ -1,0 +1,366 @@
+// Stand-in for Android.Hardware.Camera (the camera1 API): a back (id 0) and a front (id 1) camera that see CameraScene, with NV21 preview frames, pictures, parameters and autofocus.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Android.Graphics;
+using Android.Runtime;
+using AndroidStub;
+
+namespace Android.Hardware
+{
+	public enum CameraFacing
+	{
+		Back = 0,
+		Front = 1,
+	}
+
+	public class Camera : Java.Lang.Object
+	{
+		// Time between two preview frames.
+		const int FrameMs = 100;
+		// The picture TakePicture gives: the sensor's full size, at Android's default JPEG quality.
+		const int PictureWidth = 3840, PictureHeight = 2160, PictureQuality = 90;
+
+		static readonly bool[] Opened = new bool[2];
+
+		readonly int _id;
+		readonly object _gate = new object();
+		readonly Queue<byte[]> _buffers = new Queue<byte[]>();
+		Parameters _parameters = new Parameters();
+		SurfaceTexture _previewTexture;
+		IPreviewCallback _previewCallback;
+		bool _withBuffer;
+		bool _callbackPending;
+		bool _previewing;
+		bool _released;
+		int _previewRun;
+
+		Camera(int id) { _id = id; }
+
+		public static int NumberOfCameras { get { return Opened.Length; } }
+
+		public static void GetCameraInfo(int cameraId, CameraInfo cameraInfo)
+		{
+			if (cameraId < 0 || cameraId >= NumberOfCameras)
+				throw new InvalidOperationException("Unknown camera ID");
+			cameraInfo.Facing = cameraId == 0 ? CameraFacing.Back : CameraFacing.Front;
+			// Mounted as on most phones: the device's display is turned 90 degrees (landscape), so frames come out upright.
+			cameraInfo.Orientation = cameraId == 0 ? 90 : 270;
+		}
+
+		public static Camera Open(int cameraId)
+		{
+			lock (Opened) {
+				if (cameraId < 0 || cameraId >= NumberOfCameras || Opened[cameraId])
+					throw new InvalidOperationException("Fail to connect to camera service");
+				Opened[cameraId] = true;
+			}
+			return new Camera(cameraId);
+		}
+
+		public Parameters GetParameters()
+		{
+			lock (_gate) {
+				ThrowIfReleased();
+				return _parameters.Copy();
+			}
+		}
+
+		public void SetParameters(Parameters parameters)
+		{
+			lock (_gate) {
+				ThrowIfReleased();
+				if (!parameters.IsValid)
+					throw new InvalidOperationException("setParameters failed");
+				_parameters = parameters.Copy();
+			}
+		}
+
+		public void SetPreviewTexture(SurfaceTexture surfaceTexture)
+		{
+			lock (_gate) {
+				ThrowIfReleased();
+				_previewTexture = surfaceTexture;
+			}
+		}
+
+		public void SetPreviewCallback(IPreviewCallback cb) { SetCallback(cb, false); }
+
+		public void SetPreviewCallbackWithBuffer(IPreviewCallback cb) { SetCallback(cb, true); }
+
+		void SetCallback(IPreviewCallback cb, bool withBuffer)
+		{
+			lock (_gate) {
+				ThrowIfReleased();
+				_previewCallback = cb;
+				_withBuffer = withBuffer;
+			}
+		}
+
+		public void AddCallbackBuffer(byte[] callbackBuffer)
+		{
+			lock (_gate)
+				_buffers.Enqueue(callbackBuffer);
+		}
+
+		public void StartPreview()
+		{
+			lock (_gate) {
+				ThrowIfReleased();
+				if (_previewing)
+					return;
+				_previewing = true;
+				int run = ++_previewRun;
+				new Thread(() => PreviewLoop(run)) { IsBackground = true, Name = "Camera" + _id + " preview" }.Start();
+			}
+		}
+
+		public void StopPreview()
+		{
+			lock (_gate) {
+				_previewing = false;
+				Monitor.PulseAll(_gate);
+			}
+		}
+
+		public void Release()
+		{
+			lock (_gate) {
+				if (_released)
+					return;
+				_released = true;
+				_previewing = false;
+				Monitor.PulseAll(_gate);
+			}
+			lock (Opened)
+				Opened[_id] = false;
+		}
+
+		/// <summary>Focuses at once and reports success.</summary>
+		public void AutoFocus(IAutoFocusCallback cb)
+		{
+			lock (_gate) {
+				ThrowIfReleased();
+				if (!_previewing)
+					throw new InvalidOperationException("autoFocus failed");
+			}
+			Post(() => cb.OnAutoFocus(true, this));
+		}
+
+		/// <summary>A JPEG of the scene at the picture size; the preview stops, as on Android.</summary>
+		public void TakePicture(IShutterCallback shutter, IPictureCallback raw, IPictureCallback jpeg)
+		{
+			lock (_gate) {
+				ThrowIfReleased();
+				if (!_previewing)
+					throw new InvalidOperationException("takePicture failed");
+				_previewing = false;
+				Monitor.PulseAll(_gate);
+			}
+			Task.Run(() => {
+				var data = CameraScene.Jpeg(PictureWidth, PictureHeight, PictureQuality);
+				Post(() => {
+					if (shutter != null)
+						shutter.OnShutter();
+					if (raw != null)
+						raw.OnPictureTaken(null, this);
+					if (jpeg != null)
+						jpeg.OnPictureTaken(data, this);
+				});
+			});
+		}
+
+		void ThrowIfReleased()
+		{
+			if (_released)
+				throw new InvalidOperationException("Camera is being used after Camera.release() was called");
+		}
+
+		/// <summary>Callbacks reach the UI thread (the looper Android would use); none once the camera is released.</summary>
+		void Post(Action action)
+		{
+			Gfx.PostToUi(() => {
+				lock (_gate) {
+					if (_released)
+						return;
+				}
+				action();
+			});
+		}
+
+		void PreviewLoop(int run)
+		{
+			while (true) {
+				lock (_gate) {
+					if (!_previewing || _released || run != _previewRun)
+						return;
+				}
+				DeliverFrame();
+				lock (_gate) {
+					if (_previewing && run == _previewRun)
+						Monitor.Wait(_gate, FrameMs);
+				}
+			}
+		}
+
+		void DeliverFrame()
+		{
+			SurfaceTexture texture;
+			IPreviewCallback callback;
+			Size size;
+			lock (_gate) {
+				texture = _previewTexture;
+				callback = _callbackPending ? null : _previewCallback;
+				size = _parameters.PreviewSize;
+			}
+			if (texture != null)
+				texture.QueueFrame(CameraScene.Name);
+			if (callback == null)
+				return;
+
+			var scene = CameraScene.PreviewNv21(size.Width, size.Height);
+			byte[] frame;
+			lock (_gate) {
+				if (_withBuffer) {
+					// With buffers, a frame is dropped while the app has handed back none; one too small is returned as null.
+					if (_buffers.Count == 0)
+						return;
+					frame = _buffers.Dequeue();
+					if (frame.Length < scene.Length)
+						frame = null;
+					else
+						Buffer.BlockCopy(scene, 0, frame, 0, scene.Length);
+				} else {
+					frame = (byte[])scene.Clone();
+				}
+				_callbackPending = true;
+			}
+			Post(() => {
+				// As on Android, the frame goes to whichever callback is set when it arrives.
+				IPreviewCallback current;
+				lock (_gate) {
+					_callbackPending = false;
+					current = _previewCallback;
+				}
+				if (current != null)
+					current.OnPreviewFrame(frame, this);
+			});
+		}
+
+		public interface IPreviewCallback : IJavaObject
+		{
+			void OnPreviewFrame(byte[] data, Camera camera);
+		}
+
+		public interface IPictureCallback : IJavaObject
+		{
+			void OnPictureTaken(byte[] data, Camera camera);
+		}
+
+		public interface IShutterCallback : IJavaObject
+		{
+			void OnShutter();
+		}
+
+		public interface IAutoFocusCallback : IJavaObject
+		{
+			void OnAutoFocus(bool success, Camera camera);
+		}
+
+		public class CameraInfo : Java.Lang.Object
+		{
+			public CameraFacing Facing { get; set; }
+
+			public int Orientation { get; set; }
+		}
+
+		public class Size : Java.Lang.Object
+		{
+			internal Size(int width, int height)
+			{
+				Width = width;
+				Height = height;
+			}
+
+			public int Width { get; set; }
+
+			public int Height { get; set; }
+		}
+
+		public class Area : Java.Lang.Object
+		{
+			public Area(Rect rect, int weight)
+			{
+				Rect = rect;
+				Weight = weight;
+			}
+
+			public Rect Rect { get; set; }
+
+			public int Weight { get; set; }
+		}
+
+		/// <summary>A copy of the camera's settings: what GetParameters reads and SetParameters applies.</summary>
+		public class Parameters : Java.Lang.Object
+		{
+			public const string FocusModeAuto = "auto";
+			public const string FocusModeFixed = "fixed";
+			public const string FocusModeMacro = "macro";
+
+			static readonly int[][] PreviewSizes = { new[] { 640, 480 }, new[] { 1280, 720 }, new[] { 1920, 1080 } };
+			static readonly string[] FocusModes = { FocusModeAuto, FocusModeFixed, FocusModeMacro };
+
+			int _previewWidth = 1280, _previewHeight = 720;
+
+			internal Parameters() { }
+
+			public IList<Size> SupportedPreviewSizes { get { return PreviewSizes.Select(s => new Size(s[0], s[1])).ToList(); } }
+
+			public Size PreviewSize { get { return new Size(_previewWidth, _previewHeight); } }
+
+			public void SetPreviewSize(int width, int height)
+			{
+				_previewWidth = width;
+				_previewHeight = height;
+			}
+
+			public ImageFormatType PreviewFormat { get; set; } = ImageFormatType.Nv21;
+
+			public IList<int> SupportedPreviewFormats { get { return new List<int> { (int)ImageFormatType.Nv21 }; } }
+
+			public bool IsAutoExposureLockSupported { get { return true; } }
+
+			public bool AutoExposureLock { get; set; }
+
+			public bool IsAutoWhiteBalanceLockSupported { get { return true; } }
+
+			public bool AutoWhiteBalanceLock { get; set; }
+
+			public IList<string> SupportedFocusModes { get { return FocusModes.ToList(); } }
+
+			public string FocusMode { get; set; } = FocusModeAuto;
+
+			public int MaxNumFocusAreas { get { return 1; } }
+
+			public IList<Area> FocusAreas { get; set; }
+
+			internal bool IsValid {
+				get {
+					return PreviewSizes.Any(s => s[0] == _previewWidth && s[1] == _previewHeight)
+						&& SupportedPreviewFormats.Contains((int)PreviewFormat)
+						&& FocusModes.Contains(FocusMode)
+						&& (FocusAreas == null || FocusAreas.Count <= MaxNumFocusAreas);
+				}
+			}
+
+			internal Parameters Copy()
+			{
+				var copy = (Parameters)MemberwiseClone();
+				copy.FocusAreas = FocusAreas == null ? null : new List<Area>(FocusAreas);
+				return copy;
+			}
+		}
+	}
+}
