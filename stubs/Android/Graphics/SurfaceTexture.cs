@@ -70,7 +70,7 @@ namespace Android.Graphics
 					return;
 				_notifying = true;
 			}
-			AndroidStub.Gfx.PostToUi(() => {
+			AndroidStub.Device.PostRepeating(() => {
 				IOnFrameAvailableListener listener;
 				lock (_gate) {
 					_notifying = false;

@@ -85,10 +85,6 @@ namespace Android.App
 
 		public ScreenOrientation RequestedOrientation { get; set; }
 
-		public bool IsFinishing {
-			get { return Record != null && Record.Finishing; }
-		}
-
 		protected virtual void OnCreate(Bundle savedInstanceState)
 		{
 		}

@@ -45,11 +45,9 @@ namespace Android.App
 			get { return _window ?? (_window = new Window(Root)); }
 		}
 
-		public bool IsShowing { get; private set; }
+		internal bool IsShowing { get; private set; }
 
 		public event EventHandler DismissEvent;
-
-		public event EventHandler CancelEvent;
 
 		public virtual void Show()
 		{
@@ -73,10 +71,9 @@ namespace Android.App
 			DismissEvent?.Invoke(this, EventArgs.Empty);
 		}
 
-		/// <summary>Back on a dialog: cancel, then dismiss.</summary>
+		/// <summary>Back on a dialog: cancel, which dismisses it.</summary>
 		public void Cancel()
 		{
-			CancelEvent?.Invoke(this, EventArgs.Empty);
 			Dismiss();
 		}
 

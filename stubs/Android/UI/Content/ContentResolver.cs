@@ -18,16 +18,14 @@ namespace Android.Content
 			return File.OpenRead(path);
 		}
 
-		/// <summary>Answers the columns a provider lists for one item: its display name (the file's name) and size.</summary>
+		/// <summary>Answers the query for one item: its display name column holds the file's name.</summary>
 		public ICursor Query(Android.Net.Uri uri, string[] projection, string selection, string[] selectionArgs, string sortOrder)
 		{
 			var path = PathOf(uri);
 			if (path == null || !File.Exists(path))
 				return null;
-			var columns = projection ?? new[] { Android.Provider.OpenableColumns.DisplayName, Android.Provider.OpenableColumns.Size };
-			var row = columns.Select(c => c == Android.Provider.OpenableColumns.DisplayName ? Path.GetFileName(path)
-				: c == Android.Provider.OpenableColumns.Size ? new FileInfo(path).Length.ToString() : null).ToArray();
-			return new AndroidStub.ListCursor(columns, new[] { row });
+			var row = projection.Select(c => c == Android.Provider.MediaStore.Audio.AudioColumns.DisplayName ? Path.GetFileName(path) : null).ToArray();
+			return new AndroidStub.ListCursor(projection, new[] { row });
 		}
 
 		/// <summary>The file behind a file uri or a media store uri.</summary>

@@ -8,8 +8,6 @@ using Android.Runtime;
 
 namespace Android.Content
 {
-	public enum FileCreationMode { Private = 0 }
-
 	public abstract partial class Context
 	{
 		public const string LayoutInflaterService = "layout_inflater";
@@ -76,11 +74,6 @@ namespace Android.Content
 		public Drawable GetDrawable(int id)
 		{
 			return AndroidStub.ResourceDrawables.Get(id);
-		}
-
-		public virtual ISharedPreferences GetSharedPreferences(string name, FileCreationMode mode)
-		{
-			return AndroidStub.SharedPreferences.Open(name);
 		}
 
 		public virtual void StartActivity(Intent intent)

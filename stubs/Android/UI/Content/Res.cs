@@ -35,11 +35,6 @@ namespace Android.Content.Res
 			return size != 0 ? size : px == 0 ? 0 : px > 0 ? 1 : -1;
 		}
 
-		public string GetString(int id)
-		{
-			return AndroidStub.AppResources.StringById(id);
-		}
-
 		public class NotFoundException : Exception
 		{
 			public NotFoundException(string message) : base(message)

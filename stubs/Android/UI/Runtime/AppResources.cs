@@ -151,13 +151,6 @@ namespace AndroidStub
 				throw new Android.Content.Res.Resources.NotFoundException("Resource ID #0x" + id.ToString("x"));
 			return Dimension("@dimen/" + entry.Item2);
 		}
-
-		internal static string StringById(int id)
-		{
-			if (!_byId.TryGetValue(id, out var entry) || entry.Item1 != "String")
-				throw new Android.Content.Res.Resources.NotFoundException("String resource ID #0x" + id.ToString("x"));
-			return Text("@string/" + entry.Item2);
-		}
 	}
 
 	/// <summary>The attributes of one layout or menu element (the IAttributeSet views are built from).</summary>
@@ -223,38 +216,6 @@ namespace AndroidStub
 				default:
 					return GetDimension(name, 0);
 			}
-		}
-
-		public int AttributeCount {
-			get { return _element.Attributes().Count(); }
-		}
-
-		public string GetAttributeName(int index)
-		{
-			return _element.Attributes().ElementAt(index).Name.LocalName;
-		}
-
-		public string GetAttributeValue(int index)
-		{
-			return _element.Attributes().ElementAt(index).Value;
-		}
-
-		public string GetAttributeValue(string namespaceUri, string name)
-		{
-			var attribute = _element.Attribute(XName.Get(name, namespaceUri ?? ""));
-			return attribute == null ? null : attribute.Value;
-		}
-
-		public int GetAttributeIntValue(string namespaceUri, string attribute, int defaultValue)
-		{
-			var value = GetAttributeValue(namespaceUri, attribute);
-			return value == null ? defaultValue : int.Parse(value, CultureInfo.InvariantCulture);
-		}
-
-		public bool GetAttributeBooleanValue(string namespaceUri, string attribute, bool defaultValue)
-		{
-			var value = GetAttributeValue(namespaceUri, attribute);
-			return value == null ? defaultValue : value == "true";
 		}
 	}
 }

@@ -67,6 +67,13 @@ namespace AndroidStub
 			}
 		}
 
+		/// <summary>A device that starts has an empty log.</summary>
+		internal static void ClearLog()
+		{
+			lock (_log)
+				_log.Clear();
+		}
+
 		/// <summary>The whole log since the device started, one entry a line (logcat -d).</summary>
 		public static string ReadLog()
 		{

@@ -18,7 +18,7 @@ namespace AndroidStub
 	/// </summary>
 	public sealed class DeviceHost : IDisposable
 	{
-		const int QuietMs = 150;
+		const int QuietMs = 300;
 		const int SettleMaxMs = 3000;
 
 		static DeviceHost _running;
@@ -58,28 +58,33 @@ namespace AndroidStub
 				throw new InvalidOperationException("A device is already running.");
 			var device = new DeviceHost();
 			_running = device;
-			Console.SetOut(new LogWriter());
-			AppResources.Load(app);
-			SharedPreferences.Reset();
-			ActivityManager.Stack.Clear();
-			Host.Start();
-			var types = app.GetTypes();
-			var applicationType = types.FirstOrDefault(t => t.GetCustomAttribute<ApplicationAttribute>() != null && typeof(Application).IsAssignableFrom(t));
-			var launcher = types.FirstOrDefault(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
-			AppPackage.Load(app, applicationType);
-			Host.Loop.Invoke(() => {
-				Application application;
-				if (applicationType == null)
-					application = new Application();
-				else
-					application = (Application)Activator.CreateInstance(applicationType, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null,
-						new object[] { IntPtr.Zero, Android.Runtime.JniHandleOwnership.DoNotTransfer }, null);
-				Application.Context = application;
-				application.OnCreate();
+			try {
+				Console.SetOut(new LogWriter());
+				AppResources.Load(app);
+				SharedPreferences.Reset();
+				ActivityManager.Stack.Clear();
+				Host.Start();
+				var types = app.GetTypes();
+				var applicationType = types.FirstOrDefault(t => t.GetCustomAttribute<ApplicationAttribute>() != null && typeof(Application).IsAssignableFrom(t));
+				var launcher = types.FirstOrDefault(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
 				if (launcher == null)
 					throw new InvalidOperationException("The app has no activity with MainLauncher = true.");
-				ActivityManager.Launch(launcher);
-			});
+				AppPackage.Load(app, applicationType);
+				Host.Loop.Invoke(() => {
+					Application application;
+					if (applicationType == null)
+						application = new Application();
+					else
+						application = (Application)Activator.CreateInstance(applicationType, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null,
+							new object[] { IntPtr.Zero, Android.Runtime.JniHandleOwnership.DoNotTransfer }, null);
+					Application.Context = application;
+					application.OnCreate();
+					ActivityManager.Launch(launcher);
+				});
+			} catch {
+				device.Dispose();
+				throw;
+			}
 			Host.Loop.Settle(QuietMs, SettleMaxMs);
 			return device;
 		}
@@ -125,7 +130,8 @@ namespace AndroidStub
 			if (_disposed)
 				return;
 			_disposed = true;
-			Host.Stop();
+			if (Host.Loop != null)
+				Host.Loop.Stop();
 			Console.SetOut(_savedOut);
 			_running = null;
 		}

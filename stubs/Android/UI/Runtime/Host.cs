@@ -23,13 +23,9 @@ namespace AndroidStub
 				_reports.Clear();
 			lock (_toasts)
 				_toasts.Clear();
+			Device.ClearLog();
 			Loop = new UiLoop(Crash);
 			Device.UiContext = Loop;
-		}
-
-		internal static void Stop()
-		{
-			Loop.Stop();
 		}
 
 		/// <summary>A line for the console with the current command's answer; it goes to the device log too.</summary>

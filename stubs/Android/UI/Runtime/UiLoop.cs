@@ -48,17 +48,18 @@ namespace AndroidStub
 		}
 
 		/// <summary>Queues work; work that repeats on its own (camera frames) does not count when waiting for the device to settle.</summary>
-		internal void Enqueue(Action action, bool counts)
+		internal bool Enqueue(Action action, bool counts)
 		{
 			lock (_queue) {
 				if (_stopped)
-					return;
+					return false;
 				_queue.Enqueue(Tuple.Create(action, counts));
 				if (counts) {
 					_pending++;
 					_lastActivity = _clock.ElapsedMilliseconds;
 				}
 				Monitor.PulseAll(_queue);
+				return true;
 			}
 		}
 
@@ -71,7 +72,7 @@ namespace AndroidStub
 			}
 			Exception error = null;
 			using (var done = new ManualResetEventSlim()) {
-				Enqueue(() => {
+				var queued = Enqueue(() => {
 					try {
 						action();
 					} catch (Exception e) {
@@ -79,28 +80,43 @@ namespace AndroidStub
 					} finally {
 						done.Set();
 					}
-				});
+				}, true);
+				if (!queued)
+					throw new InvalidOperationException("The device has stopped.");
 				done.Wait();
 			}
 			if (error != null)
 				System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(error).Throw();
 		}
 
-		/// <summary>Waits until no counted work has been waiting or running for quietMs, or at most maxMs.</summary>
+		/// <summary>
+		/// Waits until, for quietMs, no counted work has waited or run on the UI thread and the
+		/// thread pool has had nothing to do (background work such as decoding posts its result
+		/// back), or at most maxMs.
+		/// </summary>
 		internal void Settle(int quietMs, int maxMs)
 		{
 			var end = _clock.ElapsedMilliseconds + maxMs;
+			var caller = Thread.CurrentThread.IsThreadPoolThread ? 1 : 0;
 			lock (_queue) {
 				for (;;) {
 					var now = _clock.ElapsedMilliseconds;
 					if (now >= end || _stopped)
 						return;
-					var quietFor = now - _lastActivity;
-					if (_pending == 0 && quietFor >= quietMs)
+					if (!PoolIdle(caller))
+						_lastActivity = now;
+					else if (_pending == 0 && now - _lastActivity >= quietMs)
 						return;
 					Monitor.Wait(_queue, (int)Math.Min(end - now, 20));
 				}
 			}
+		}
+
+		static bool PoolIdle(int caller)
+		{
+			ThreadPool.GetAvailableThreads(out var available, out _);
+			ThreadPool.GetMaxThreads(out var max, out _);
+			return ThreadPool.PendingWorkItemCount == 0 && max - available <= caller;
 		}
 
 		internal void Stop()

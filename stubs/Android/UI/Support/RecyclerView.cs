@@ -23,11 +23,6 @@ namespace Android.Support.V7.Widget
 		/// <summary>Set by ItemTouchHelper.AttachToRecyclerView.</summary>
 		internal Helper.ItemTouchHelper TouchHelper { get; set; }
 
-		public Adapter GetAdapter()
-		{
-			return _adapter;
-		}
-
 		/// <summary>Drops the old adapter's holders at once, then lays out the new adapter's items.</summary>
 		public virtual void SetAdapter(Adapter adapter)
 		{
@@ -42,11 +37,6 @@ namespace Android.Support.V7.Widget
 				_adapter.Recyclers.Add(this);
 			_first = 0;
 			MarkDirty();
-		}
-
-		public LayoutManager GetLayoutManager()
-		{
-			return _layout;
 		}
 
 		public virtual void SetLayoutManager(LayoutManager layout)
@@ -147,14 +137,11 @@ namespace Android.Support.V7.Widget
 			for (int position = _first; position < end; position++) {
 				if (_holders.Any(h => h.Position == position))
 					continue;
-				var type = _adapter.GetItemViewType(position);
-				var holder = _pool.FirstOrDefault(h => h.ItemViewType == type);
+				var holder = _pool.FirstOrDefault();
 				if (holder != null)
 					_pool.Remove(holder);
-				else {
-					holder = _adapter.OnCreateViewHolder(this, type);
-					holder.ItemViewType = type;
-				}
+				else
+					holder = _adapter.OnCreateViewHolder(this, 0);
 				holder.Position = position;
 				holder.NeedsBind = false;
 				_adapter.OnBindViewHolder(holder, position);
@@ -237,11 +224,6 @@ namespace Android.Support.V7.Widget
 
 			public abstract void OnBindViewHolder(ViewHolder holder, int position);
 
-			public virtual int GetItemViewType(int position)
-			{
-				return 0;
-			}
-
 			public virtual void OnViewAttachedToWindow(Java.Lang.Object holder)
 			{
 			}
@@ -285,12 +267,7 @@ namespace Android.Support.V7.Widget
 				get { return Position; }
 			}
 
-			public int LayoutPosition {
-				get { return Position; }
-			}
-
 			internal int Position { get; set; }
-			internal int ItemViewType { get; set; }
 			internal bool NeedsBind { get; set; }
 			internal bool Attached { get; set; }
 		}

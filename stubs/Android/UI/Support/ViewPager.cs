@@ -43,25 +43,15 @@ namespace Android.Support.V4.View
 			}
 		}
 
-		public int CurrentItem {
-			get { return _current; }
-			set { SetCurrentItem(value); }
-		}
-
 		public event EventHandler<PageScrolledEventArgs> PageScrolled;
 
-		public event EventHandler<PageSelectedEventArgs> PageSelected;
-
-		/// <summary>Goes to a page (the console's `swipe ID N`): selects it, instantiates its neighbours, reports it scrolled in.</summary>
+		/// <summary>Goes to a page (the console's `swipe ID N`): instantiates it and its neighbours, reports it scrolled in.</summary>
 		internal void SetCurrentItem(int item)
 		{
 			if (_adapter == null || _adapter.Count == 0)
 				return;
 			item = Math.Max(0, Math.Min(_adapter.Count - 1, item));
-			var changed = item != _current;
 			_current = item;
-			if (changed)
-				PageSelected?.Invoke(this, new PageSelectedEventArgs(item));
 			Populate();
 			PageScrolled?.Invoke(this, new PageScrolledEventArgs(item, 0, 0));
 		}
@@ -111,16 +101,6 @@ namespace Android.Support.V4.View
 			public int Position { get; private set; }
 			public float PositionOffset { get; private set; }
 			public int PositionOffsetPixels { get; private set; }
-		}
-
-		public class PageSelectedEventArgs : EventArgs
-		{
-			public PageSelectedEventArgs(int position)
-			{
-				Position = position;
-			}
-
-			public int Position { get; private set; }
 		}
 	}
 }

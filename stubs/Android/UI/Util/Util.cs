@@ -3,14 +3,9 @@ using System;
 
 namespace Android.Util
 {
+	/// <summary>The attributes of a layout element a view is built from.</summary>
 	public interface IAttributeSet : Android.Runtime.IJavaObject
 	{
-		int AttributeCount { get; }
-		string GetAttributeName(int index);
-		string GetAttributeValue(int index);
-		string GetAttributeValue(string namespaceUri, string name);
-		int GetAttributeIntValue(string namespaceUri, string attribute, int defaultValue);
-		bool GetAttributeBooleanValue(string namespaceUri, string attribute, bool defaultValue);
 	}
 
 	public enum ComplexUnitType { Px = 0, Dip = 1, Sp = 2 }
@@ -21,14 +16,12 @@ namespace Android.Util
 		internal static readonly DisplayMetrics Device = new DisplayMetrics {
 			Density = 2.0f,
 			ScaledDensity = 2.0f,
-			DensityDpi = 320,
 			WidthPixels = 1920,
 			HeightPixels = 1080,
 		};
 
 		public float Density { get; set; }
 		public float ScaledDensity { get; set; }
-		public int DensityDpi { get; set; }
 		public int WidthPixels { get; set; }
 		public int HeightPixels { get; set; }
 	}

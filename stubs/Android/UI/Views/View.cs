@@ -21,7 +21,7 @@ namespace Android.Views
 
 	public partial class View
 	{
-		public const int NoId = -1;
+		internal const int NoId = -1;
 
 		ViewStates _visibility;
 		ViewGroup.LayoutParams _layoutParameters;
@@ -48,8 +48,8 @@ namespace Android.Views
 			}
 			Enabled = a.GetBool("enabled", true);
 			var background = a.Get("background");
-			if (background != null && background.StartsWith("@"))
-				BackgroundResource = background;
+			if (background != null && background.StartsWith("@drawable/"))
+				BackgroundResource = background.Substring(10);
 		}
 
 		public View(Context context, IAttributeSet attrs, int defStyleAttr) : this(context, attrs)
@@ -92,22 +92,27 @@ namespace Android.Views
 
 		public StatusBarVisibility SystemUiVisibility { get; set; }
 
-		public Drawable Background { get; set; }
+		Drawable _background;
 
-		/// <summary>The drawable resource shown as background ("@drawable/name"), for the screen.</summary>
+		public Drawable Background {
+			get { return _background; }
+			set {
+				_background = value;
+				BackgroundResource = null;
+			}
+		}
+
+		/// <summary>The drawable resource shown as background, by name, for the screen.</summary>
 		internal string BackgroundResource { get; set; }
 
 		public void SetBackgroundColor(Color color)
 		{
 			BackgroundResource = null;
-			HasBackgroundColor = true;
 		}
-
-		internal bool HasBackgroundColor { get; private set; }
 
 		public void SetBackgroundResource(int resid)
 		{
-			BackgroundResource = "@drawable/" + AndroidStub.AppResources.NameOf(resid);
+			BackgroundResource = AndroidStub.AppResources.NameOf(resid);
 		}
 
 		public virtual ViewGroup.LayoutParams LayoutParameters {
@@ -119,10 +124,6 @@ namespace Android.Views
 
 		/// <summary>The window this view is attached to, or null.</summary>
 		internal AndroidStub.ViewRoot AttachInfo { get; private set; }
-
-		public bool IsAttachedToWindow {
-			get { return AttachInfo != null; }
-		}
 
 		/// <summary>Visible itself, and every parent up to an attached window.</summary>
 		public bool IsShown {
@@ -147,7 +148,7 @@ namespace Android.Views
 			}
 		}
 
-		public View RootView {
+		internal View RootView {
 			get {
 				View v = this;
 				while (v.Parent is View p)
@@ -359,10 +360,6 @@ namespace Android.Views
 				root.ScheduleTraversal();
 		}
 
-		public void Invalidate()
-		{
-		}
-
 		internal void DispatchAttachedToWindow(AndroidStub.ViewRoot root)
 		{
 			AttachInfo = root;
@@ -401,6 +398,8 @@ namespace Android.Views
 		/// <summary>What the console's `screen` shows after the view's id and class.</summary>
 		internal virtual void Describe(List<string> parts)
 		{
+			if (BackgroundResource != null)
+				parts.Add("background=" + BackgroundResource);
 			if (!Enabled)
 				parts.Add("disabled");
 		}

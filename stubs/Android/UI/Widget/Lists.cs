@@ -122,7 +122,7 @@ namespace Android.Widget
 
 		public event EventHandler<ItemLongClickEventArgs> ItemLongClick;
 
-		public bool PerformItemClick(View view, int position, long id)
+		internal bool PerformItemClick(View view, int position, long id)
 		{
 			var handler = ItemClick;
 			if (handler == null)

@@ -25,7 +25,7 @@ namespace Android.Widget
 
 		public bool Focusable { get; set; }
 
-		public bool IsShowing {
+		internal bool IsShowing {
 			get { return _root != null; }
 		}
 

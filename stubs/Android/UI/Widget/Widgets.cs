@@ -46,7 +46,6 @@ namespace Android.Widget
 			if (a == null)
 				return;
 			_text = a.GetText("text") ?? "";
-			Hint = a.GetText("hint");
 			var size = a.Get("textSize");
 			if (size != null)
 				TextSize = AndroidStub.AppResources.Dimension(size);
@@ -67,10 +66,8 @@ namespace Android.Widget
 			}
 		}
 
-		public string Hint { get; set; }
-
 		/// <summary>The text size in pixels.</summary>
-		public float TextSize { get; private set; }
+		internal float TextSize { get; private set; }
 
 		public void SetTextSize(ComplexUnitType unit, float size)
 		{
@@ -112,8 +109,6 @@ namespace Android.Widget
 		{
 			if (_text.Length > 0 || !(this is Button))
 				parts.Add(AndroidStub.ScreenPrinter.Quote(_text));
-			if (_text.Length == 0 && Hint != null)
-				parts.Add("hint=" + AndroidStub.ScreenPrinter.Quote(Hint));
 			if (StartDrawable != null)
 				parts.Add("icon=" + AndroidStub.ResourceDrawables.Describe(StartDrawable));
 			base.Describe(parts);
