@@ -56,6 +56,12 @@ namespace Xamarin.InAppBilling
 			lock (_lock)
 				_owned.Add(Tuple.Create(itemType, new Purchase { ProductId = sku, PurchaseToken = Guid.NewGuid().ToString() }));
 		}
+
+		internal static void Clear()
+		{
+			lock (_lock)
+				_owned.Clear();
+		}
 	}
 
 	/// <summary>
@@ -70,6 +76,12 @@ namespace Xamarin.InAppBilling
 		public static void RecordPurchase(string sku)
 		{
 			Store.Add(sku, ItemType.Product);
+		}
+
+		/// <summary>Forgets every recorded purchase, so the next test starts unpaid.</summary>
+		public static void ForgetPurchases()
+		{
+			Store.Clear();
 		}
 	}
 }

@@ -22,6 +22,7 @@ sealed class AppDevice : IDisposable
     public void Dispose()
     {
         _host.Dispose();
+        Xamarin.InAppBilling.InAppBillingTestHooks.ForgetPurchases();
         try { Directory.Delete(Folder, true); } catch (IOException) { }
     }
 }

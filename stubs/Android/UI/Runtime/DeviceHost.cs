@@ -130,8 +130,14 @@ namespace AndroidStub
 			if (_disposed)
 				return;
 			_disposed = true;
-			if (Host.Loop != null)
+			if (Host.Loop != null) {
+				// The device is switched off: the app is told it terminates, so its data layer's worker stops.
+				var application = Application.Context as Application;
+				if (application != null)
+					Host.Loop.Invoke(application.OnTerminate);
+				Application.Context = null;
 				Host.Loop.Stop();
+			}
 			Console.SetOut(_savedOut);
 			_running = null;
 		}
@@ -351,7 +357,7 @@ namespace AndroidStub
 
 		/// <summary>
 		/// A shown view in the window that takes input (a dialog or popup on top, else the activity
-		/// and its snackbar) by id name, else by its text.
+		/// and its snackbar) by id name, else by its text, else (a view without id) by its class name.
 		/// </summary>
 		static View FindView(string name)
 		{
@@ -364,7 +370,8 @@ namespace AndroidStub
 				foreach (var root in roots) {
 					var found = Walk(root.Decor).FirstOrDefault(v => v.IsShown && (exact
 						? AppResources.IdName(v.Id) == name
-						: string.Equals(AppResources.IdName(v.Id), name, StringComparison.OrdinalIgnoreCase) || (v is TextView t && t.Text == name)));
+						: string.Equals(AppResources.IdName(v.Id), name, StringComparison.OrdinalIgnoreCase) || (v is TextView t && t.Text == name)
+							|| (v.Id == -1 && v.GetType().Name == name)));
 					if (found != null)
 						return found;
 				}
