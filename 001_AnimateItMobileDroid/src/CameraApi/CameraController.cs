@@ -244,6 +244,7 @@ namespace AnimateItMobile.Droid.CameraApi
 					if (p.MaxNumFocusAreas > 0)
 					{
 						CameraHelpers.SetAutofocusParameters(p, x, y, PreviewSize.Width, PreviewSize.Height);
+						c.SetParameters(p);
 					}
 					//throws if called multiple times in quick succession
 					try { c.AutoFocus(_afCallback); } catch { }

@@ -92,6 +92,7 @@ namespace AnimateItMobile.Droid.FrameRenderer
                 return new FrameDescriptor (new FrameStoredLayer () { 
                     Opacity = 1, 
                     FrameImage = image,
+                    ChromaConfig = new AnimateItMobile.Core.ChromaKeyConfig(false, new AnimateItMobile.Core.Color3f(0, 1, 0), 0, 0),
                 });
             }
         }

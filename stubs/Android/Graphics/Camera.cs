@@ -23,7 +23,8 @@ namespace Android.Hardware
 		// The picture TakePicture gives: the sensor's full size, at Android's default JPEG quality.
 		const int PictureWidth = 3840, PictureHeight = 2160, PictureQuality = 90;
 
-		static readonly bool[] Opened = new bool[2];
+		// The open camera of each id; one that a device switched off since left open is free again.
+		static readonly Camera[] Opened = new Camera[2];
 
 		readonly int _id;
 		readonly object _gate = new object();
@@ -36,6 +37,9 @@ namespace Android.Hardware
 		bool _previewing;
 		bool _released;
 		int _previewRun;
+		string _focusedAt;
+
+		readonly object _device = Host.Loop;
 
 		Camera(int id) { _id = id; }
 
@@ -52,12 +56,16 @@ namespace Android.Hardware
 
 		public static Camera Open(int cameraId)
 		{
+			Camera left, camera = new Camera(cameraId);
 			lock (Opened) {
-				if (cameraId < 0 || cameraId >= NumberOfCameras || Opened[cameraId])
+				if (cameraId < 0 || cameraId >= NumberOfCameras || (Opened[cameraId] != null && Opened[cameraId]._device == Host.Loop))
 					throw new InvalidOperationException("Fail to connect to camera service");
-				Opened[cameraId] = true;
+				left = Opened[cameraId];
+				Opened[cameraId] = camera;
 			}
-			return new Camera(cameraId);
+			if (left != null)
+				left.Release();
+			return camera;
 		}
 
 		public Parameters GetParameters()
@@ -135,16 +143,19 @@ namespace Android.Hardware
 				Monitor.PulseAll(_gate);
 			}
 			lock (Opened)
-				Opened[_id] = false;
+				if (Opened[_id] == this)
+					Opened[_id] = null;
 		}
 
-		/// <summary>Focuses at once and reports success.</summary>
+		/// <summary>Focuses at once on the first focus area (the centre when none is set) and reports success.</summary>
 		public void AutoFocus(IAutoFocusCallback cb)
 		{
 			lock (_gate) {
 				ThrowIfReleased();
 				if (!_previewing)
 					throw new InvalidOperationException("autoFocus failed");
+				var area = _parameters.FocusAreas == null ? null : _parameters.FocusAreas.FirstOrDefault();
+				_focusedAt = area == null ? "the centre" : (area.Rect.Left + area.Rect.Right) / 2 + "," + (area.Rect.Top + area.Rect.Bottom) / 2;
 			}
 			Post(() => cb.OnAutoFocus(true, this));
 		}
@@ -210,13 +221,15 @@ namespace Android.Hardware
 			SurfaceTexture texture;
 			IPreviewCallback callback;
 			Size size;
+			string state;
 			lock (_gate) {
 				texture = _previewTexture;
 				callback = _callbackPending ? null : _previewCallback;
 				size = _parameters.PreviewSize;
+				state = State();
 			}
 			if (texture != null)
-				texture.QueueFrame(CameraScene.Name);
+				texture.QueueFrame(CameraScene.Name + " (" + state + ")");
 			if (callback == null)
 				return;
 
@@ -247,6 +260,21 @@ namespace Android.Hardware
 				if (current != null)
 					current.OnPreviewFrame(frame, this);
 			});
+		}
+
+		/// <summary>How the frames it sends show on the console: which camera, its locks and where it last focused.</summary>
+		string State()
+		{
+			var state = new List<string> { _id == 0 ? "back camera" : "front camera" };
+			if (_parameters.AutoExposureLock)
+				state.Add("exposure locked");
+			if (_parameters.FocusMode == Parameters.FocusModeFixed)
+				state.Add("focus locked");
+			if (_parameters.AutoWhiteBalanceLock)
+				state.Add("white balance locked");
+			if (_focusedAt != null)
+				state.Add("focused at " + _focusedAt);
+			return string.Join(", ", state);
 		}
 
 		public interface IPreviewCallback : IJavaObject

@@ -179,16 +179,22 @@ namespace AndroidStub
 					return ScreenPrinter.Print();
 				case "tap":
 				case "longtap": {
-					var args = Args(rest, 1, 2, verb + " ID [N]");
+					var args = Args(rest, 1, 3, verb + " ID [N [CHILD]]");
 					var view = FindView(args[0]);
-					if (args.Length == 2) {
+					if (args.Length >= 2) {
 						if (!(view is IStandInList list))
 							throw new CommandException(args[0] + " is not a list");
 						var n = Number(args[1]);
 						if (n < 0 || n >= list.ItemCount)
 							throw new CommandException(args[0] + " has no item " + n);
-						list.Tap(n, verb == "longtap");
-						return null;
+						if (args.Length == 2) {
+							list.Tap(n, verb == "longtap");
+							return null;
+						}
+						// A view inside the item, by its id name.
+						view = Walk(list.Show(n)).FirstOrDefault(v => v.IsShown && AppResources.IdName(v.Id) == args[2]);
+						if (view == null)
+							throw new CommandException("item " + n + " of " + args[0] + " has no view " + args[2]);
 					}
 					CheckEnabled(view, args[0]);
 					if (verb == "longtap") {

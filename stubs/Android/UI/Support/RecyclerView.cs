@@ -211,7 +211,20 @@ namespace Android.Support.V7.Widget
 			if (longPress)
 				view.PerformLongClick();
 			else
-				view.PerformClick();
+				ClickTarget(view).PerformClick();
+		}
+
+		/// <summary>A tap on the item lands on the item, or, when only a child listens for clicks, on that child.</summary>
+		static View ClickTarget(View view)
+		{
+			if (view.HasClickHandler || !(view is ViewGroup group))
+				return view;
+			foreach (var child in group.Children) {
+				var target = ClickTarget(child);
+				if (target.HasClickHandler)
+					return target;
+			}
+			return view;
 		}
 
 		public abstract class Adapter : Java.Lang.Object
