@@ -110,12 +110,12 @@ namespace AnimateItMobile.Droid.VideoEncoding
 				var frameIds = _dataLayer.GetClipIds (_projectId)
 					.SelectMany (clipId => _dataLayer.GetFrameIds (_projectId, clipId))
 					.ToArray ();
-				var preambleDuration = TimeSpan.FromSeconds (preamble.Count / preamble.Fps);
+				var preambleDuration = FrameTime (preamble.Count, preamble.Fps);
 				var frameTimes = Enumerable.Range (0, preamble.Count)
-					.Select (i => TimeSpan.FromSeconds (i / preamble.Fps))
-					.Concat (Enumerable.Range (0, frameIds.Length).Select (i => preambleDuration + TimeSpan.FromSeconds (i / baseRate)))
+					.Select (i => FrameTime (i, preamble.Fps))
+					.Concat (Enumerable.Range (0, frameIds.Length).Select (i => preambleDuration + FrameTime (i, baseRate)))
 					.ToArray ();
-				var duration = preambleDuration + TimeSpan.FromSeconds (frameIds.Length / baseRate);
+				var duration = preambleDuration + FrameTime (frameIds.Length, baseRate);
 
 				path = NewFilePath ();
 				bool completed;
@@ -172,6 +172,14 @@ namespace AnimateItMobile.Droid.VideoEncoding
 					IsExporting = false;
 				});
 			}
+		}
+
+		/// <summary>
+		/// When the frame with this index starts, rounded to the nearest tick.
+		/// </summary>
+		static TimeSpan FrameTime (int index, double fps)
+		{
+			return TimeSpan.FromTicks ((long)Math.Round (index * TimeSpan.TicksPerSecond / fps));
 		}
 
 		/// <summary>

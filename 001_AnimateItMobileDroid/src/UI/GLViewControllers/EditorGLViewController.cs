@@ -1,6 +1,7 @@
 using System;
 using System.Reactive.Disposables;
 using System.Linq;
+using ReactiveUI;
 using Android.Opengl;
 using Javax.Microedition.Khronos.Egl;
 using Javax.Microedition.Khronos.Opengles;
@@ -40,6 +41,13 @@ namespace AnimateItMobile.Droid.UI.GLViewControllers
 			_frameBuilder = new StoredFrameBuilder (bgCache, _viewModel.Frames);
 			view.SetRenderer (new SurfaceViewRenderer (OnSurfaceCreated, OnSurfaceChanged, OnDrawFrame));
 			view.RenderMode = global::Android.Opengl.Rendermode.WhenDirty;
+
+			// Asks for a draw whenever what the preview shows changes: the selection, the playing
+			// frame, the frames themselves or the project's aspect.
+			_disposables.Add (_viewModel.WhenAnyValue (x => x.SelectedIndices).Subscribe (_ => _view.RequestRender ()));
+			_disposables.Add (_viewModel.Playback.WhenAnyValue (x => x.CurrentFrameIndex, x => x.IsPlaying).Subscribe (_ => _view.RequestRender ()));
+			_disposables.Add (_viewModel.WhenAnyValue (x => x.ProjectAspect).Subscribe (_ => _view.RequestRender ()));
+			_disposables.Add (_viewModel.Frames.Changed.Subscribe (_ => Invalidate ()));
 		}
 
 		bool _isActive = true;
@@ -49,6 +57,7 @@ namespace AnimateItMobile.Droid.UI.GLViewControllers
 			// Drops the cached descriptor so the next draw rebuilds it, for frames whose content
 			// changed at the same index.
 			_frameBuilder.Reset ();
+			_view.RequestRender ();
 		}
 
 		public void Dispose ()

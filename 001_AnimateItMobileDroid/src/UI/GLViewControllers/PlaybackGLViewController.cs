@@ -8,11 +8,12 @@ using Javax.Microedition.Khronos.Egl;
 using Javax.Microedition.Khronos.Opengles;
 using EGLConfig = Javax.Microedition.Khronos.Egl.EGLConfig;
 using AnimateItMobile.Droid.ReactiveUIExtras;
+using ReactiveUI;
 
 namespace AnimateItMobile.Droid.UI.GLViewControllers
 {
 	/// <summary>
-	/// Plays stored frames only; it keeps no subscriptions, so Dispose has nothing to release.
+	/// Plays stored frames only; it asks for a draw each time the current frame changes.
 	/// </summary>
 	public class PlaybackGLViewController : IDisposable
 	{
@@ -24,6 +25,7 @@ namespace AnimateItMobile.Droid.UI.GLViewControllers
 
 		StoredFrameBuilder _playbackFrameBuilder;
 		IPlaybackViewModel _viewModel;
+		IDisposable _frameChanges;
 
 		public PlaybackGLViewController (GLSurfaceView view, IPlaybackViewModel viewModel, BackgroundCache bgCache)
 		{
@@ -32,10 +34,12 @@ namespace AnimateItMobile.Droid.UI.GLViewControllers
 			_playbackFrameBuilder = new StoredFrameBuilder (bgCache, viewModel.Frames);
 			view.SetRenderer (new SurfaceViewRenderer (OnSurfaceCreated, OnSurfaceChanged, OnDrawFrame));
 			view.RenderMode = global::Android.Opengl.Rendermode.WhenDirty;
+			_frameChanges = viewModel.WhenAnyValue (x => x.CurrentFrameIndex).Subscribe (_ => view.RequestRender ());
 		}
 
 		public void Dispose ()
 		{
+			_frameChanges.Dispose ();
 		}
 
 		void OnSurfaceCreated (IGL10 gl, EGLConfig config)

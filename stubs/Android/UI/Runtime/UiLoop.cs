@@ -15,6 +15,8 @@ namespace AndroidStub
 		long _lastActivity;
 		int _pending;
 		bool _stopped;
+		// Pool threads that stay busy while the device starts (a test host keeps some blocked); they are not the device's work.
+		readonly int _busyAtStart = BusyAtStart();
 
 		internal UiLoop(Action<Exception> onCrash)
 		{
@@ -97,7 +99,7 @@ namespace AndroidStub
 		internal void Settle(int quietMs, int maxMs)
 		{
 			var end = _clock.ElapsedMilliseconds + maxMs;
-			var caller = Thread.CurrentThread.IsThreadPoolThread ? 1 : 0;
+			var caller = Math.Max(Thread.CurrentThread.IsThreadPoolThread ? 1 : 0, _busyAtStart);
 			lock (_queue) {
 				for (;;) {
 					var now = _clock.ElapsedMilliseconds;
@@ -114,11 +116,28 @@ namespace AndroidStub
 
 		static bool PoolIdle(int caller)
 		{
-			ThreadPool.GetAvailableThreads(out var available, out _);
-			ThreadPool.GetMaxThreads(out var max, out _);
-			return ThreadPool.PendingWorkItemCount == 0 && max - available <= caller;
+			return ThreadPool.PendingWorkItemCount == 0 && BusyPoolThreads() <= caller;
 		}
 
+		/// <summary>The fewest pool threads busy over a few samples, so a short burst of other work is not counted.</summary>
+		static int BusyAtStart()
+		{
+			var fewest = BusyPoolThreads();
+			for (var i = 0; i < 5 && fewest > 0; i++) {
+				Thread.Sleep(20);
+				fewest = Math.Min(fewest, BusyPoolThreads());
+			}
+			return fewest;
+		}
+
+		static int BusyPoolThreads()
+		{
+			ThreadPool.GetAvailableThreads(out var available, out _);
+			ThreadPool.GetMaxThreads(out var max, out _);
+			return max - available;
+		}
+
+		/// <summary>Stops the thread, then gives the device's background work up to 3 s to end, so it does not run into the next device's start.</summary>
 		internal void Stop()
 		{
 			lock (_queue) {
@@ -126,6 +145,9 @@ namespace AndroidStub
 				_queue.Clear();
 				Monitor.PulseAll(_queue);
 			}
+			var caller = Math.Max(Thread.CurrentThread.IsThreadPoolThread ? 1 : 0, _busyAtStart);
+			for (var waited = 0; waited < 3000 && !PoolIdle(caller); waited += 20)
+				Thread.Sleep(20);
 		}
 
 		void Run()
