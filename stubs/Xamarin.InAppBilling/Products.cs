@@ -4,7 +4,6 @@ namespace Xamarin.InAppBilling
 	public static class ItemType
 	{
 		public const string Product = "inapp";
-		public const string Subscription = "subs";
 	}
 
 	public class Product

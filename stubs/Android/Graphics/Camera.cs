@@ -28,11 +28,9 @@ namespace Android.Hardware
 
 		readonly int _id;
 		readonly object _gate = new object();
-		readonly Queue<byte[]> _buffers = new Queue<byte[]>();
 		Parameters _parameters = new Parameters();
 		SurfaceTexture _previewTexture;
 		IPreviewCallback _previewCallback;
-		bool _withBuffer;
 		bool _callbackPending;
 		bool _previewing;
 		bool _released;
@@ -94,23 +92,12 @@ namespace Android.Hardware
 			}
 		}
 
-		public void SetPreviewCallback(IPreviewCallback cb) { SetCallback(cb, false); }
-
-		public void SetPreviewCallbackWithBuffer(IPreviewCallback cb) { SetCallback(cb, true); }
-
-		void SetCallback(IPreviewCallback cb, bool withBuffer)
+		public void SetPreviewCallback(IPreviewCallback cb)
 		{
 			lock (_gate) {
 				ThrowIfReleased();
 				_previewCallback = cb;
-				_withBuffer = withBuffer;
 			}
-		}
-
-		public void AddCallbackBuffer(byte[] callbackBuffer)
-		{
-			lock (_gate)
-				_buffers.Enqueue(callbackBuffer);
 		}
 
 		public void StartPreview()
@@ -233,23 +220,9 @@ namespace Android.Hardware
 			if (callback == null)
 				return;
 
-			var scene = CameraScene.PreviewNv21(size.Width, size.Height);
-			byte[] frame;
-			lock (_gate) {
-				if (_withBuffer) {
-					// With buffers, a frame is dropped while the app has handed back none; one too small is returned as null.
-					if (_buffers.Count == 0)
-						return;
-					frame = _buffers.Dequeue();
-					if (frame.Length < scene.Length)
-						frame = null;
-					else
-						Buffer.BlockCopy(scene, 0, frame, 0, scene.Length);
-				} else {
-					frame = (byte[])scene.Clone();
-				}
+			var frame = (byte[])CameraScene.PreviewNv21(size.Width, size.Height).Clone();
+			lock (_gate)
 				_callbackPending = true;
-			}
 			Post(() => {
 				// As on Android, the frame goes to whichever callback is set when it arrives.
 				IPreviewCallback current;

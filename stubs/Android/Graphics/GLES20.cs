@@ -222,8 +222,6 @@ namespace Android.Opengl
 
 		public static void GlVertexAttribPointer(int indx, int size, int type, bool normalized, int stride, Java.Nio.Buffer ptr) { }
 
-		public static void GlDrawArrays(int mode, int first, int count) { Gl.Draw(); }
-
 		public static void GlDrawElements(int mode, int count, int type, Java.Nio.Buffer indices) { Gl.Draw(); }
 	}
 

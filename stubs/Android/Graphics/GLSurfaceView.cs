@@ -33,7 +33,6 @@ namespace Android.Opengl
 		const int WaitMs = 5000;
 
 		readonly object _gate = new object();
-		readonly Queue<Action> _events = new Queue<Action>();
 		IRenderer _renderer;
 		Thread _thread;
 		Rendermode _renderMode = Rendermode.Continuously;
@@ -47,9 +46,6 @@ namespace Android.Opengl
 		public GLSurfaceView(Context context) : base(context) { }
 
 		public GLSurfaceView(Context context, IAttributeSet attrs) : base(context, attrs) { }
-
-		/// <summary>The bitmap names the last frame drew on screen; null before the first frame.</summary>
-		public IReadOnlyList<string> StandInLastFrame { get { return _lastFrame; } }
 
 		public override IEnumerable<string> ScreenDetails()
 		{
@@ -95,14 +91,6 @@ namespace Android.Opengl
 		{
 			lock (_gate) {
 				_requested = true;
-				Monitor.PulseAll(_gate);
-			}
-		}
-
-		public void QueueEvent(Action r)
-		{
-			lock (_gate) {
-				_events.Enqueue(r);
 				Monitor.PulseAll(_gate);
 			}
 		}
@@ -170,17 +158,12 @@ namespace Android.Opengl
 			var gl = new StandInGl10();
 			var config = new Javax.Microedition.Khronos.Egl.StandInEglConfig();
 			while (true) {
-				Action queued = null;
 				bool create = false;
 				bool continuous;
 				lock (_gate) {
 					while (true) {
 						if (_thread != Thread.CurrentThread)
 							return;
-						if (_events.Count > 0) {
-							queued = _events.Dequeue();
-							break;
-						}
 						if (_paused) {
 							if (!_pausedAck) {
 								_pausedAck = true;
@@ -199,10 +182,6 @@ namespace Android.Opengl
 					continuous = _renderMode == Rendermode.Continuously;
 				}
 
-				if (queued != null) {
-					queued();
-					continue;
-				}
 				if (create) {
 					GlContext.Current = new GlContext();
 					_renderer.OnSurfaceCreated(gl, config);

@@ -54,10 +54,6 @@ namespace Android.Graphics
 				_released = true;
 		}
 
-		internal bool IsReleased {
-			get { lock (_gate) return _released; }
-		}
-
 		/// <summary>A producer (the camera) queued a frame showing <paramref name="name"/>; the listener hears of it on the UI thread.</summary>
 		internal void QueueFrame(string name)
 		{

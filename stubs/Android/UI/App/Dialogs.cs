@@ -182,12 +182,6 @@ namespace Android.App
 				return this;
 			}
 
-			public Builder SetNeutralButton(string text, EventHandler<DialogClickEventArgs> handler)
-			{
-				_dialog._buttons[2] = Tuple.Create(text, handler);
-				return this;
-			}
-
 			public Builder SetItems(string[] items, EventHandler<DialogClickEventArgs> handler)
 			{
 				return SetAdapter(new ArrayAdapter<string>(_dialog.Context, Android.Resource.Layout.SelectDialogItem, Android.Resource.Id.Text1, items), handler);

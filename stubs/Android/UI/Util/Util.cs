@@ -28,10 +28,8 @@ namespace Android.Util
 
 	public static class Log
 	{
-		public static int Verbose(string tag, string format, params object[] args) { return Write('V', tag, format, args); }
 		public static int Debug(string tag, string format, params object[] args) { return Write('D', tag, format, args); }
 		public static int Info(string tag, string format, params object[] args) { return Write('I', tag, format, args); }
-		public static int Warn(string tag, string format, params object[] args) { return Write('W', tag, format, args); }
 		public static int Error(string tag, string format, params object[] args) { return Write('E', tag, format, args); }
 
 		static int Write(char priority, string tag, string format, object[] args)

@@ -27,15 +27,6 @@ namespace Android.Views
 		{
 		}
 
-		public int ChildCount {
-			get { return Children.Count; }
-		}
-
-		public View GetChildAt(int index)
-		{
-			return index >= 0 && index < Children.Count ? Children[index] : null;
-		}
-
 		public virtual void AddView(View child)
 		{
 			AddView(child, -1);
@@ -120,7 +111,6 @@ namespace Android.Views
 		public class LayoutParams : Java.Lang.Object
 		{
 			public const int MatchParent = -1;
-			public const int FillParent = -1;
 			public const int WrapContent = -2;
 
 			public LayoutParams(int width, int height)

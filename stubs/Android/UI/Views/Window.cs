@@ -50,10 +50,6 @@ namespace Android.Views
 	{
 		internal static readonly Display Default = new Display();
 
-		public SurfaceOrientation Rotation {
-			get { return SurfaceOrientation.Rotation90; }
-		}
-
 		public void GetSize(Point outSize)
 		{
 			var size = AndroidStub.ViewRoot.ScreenSize;

@@ -243,11 +243,6 @@ namespace Android.Widget
 			SetCheckedId(id);
 		}
 
-		public void ClearCheck()
-		{
-			Check(View.NoId);
-		}
-
 		void SetChildChecked(int id, bool value)
 		{
 			if (FindViewById(id) is RadioButton button) {
