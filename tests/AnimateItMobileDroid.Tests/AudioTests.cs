@@ -65,22 +65,23 @@ public class AudioTests
     {
         InputFiles.Buy();
         using var device = Sound.Project(1);
-        var tone = InputFiles.Wav(device, "tone.wav", 1);
+        // Four seconds, longer than the console's longest wait (3 s) for the device to settle.
+        var tone = InputFiles.Wav(device, "tone.wav", 4);
         device.Do("tap FramesList 0", "tap AudioButton", "menu Set Audio", "menu menuItemImport", "pick " + tone);
         Sound.Speaker(device);
 
         Assert.Contains("audio_play ImageButton image=media_stop\n        audio_name TextView \"tone.wav\"", device.Do("tap AudioClipList 39 audio_play", "screen"));
-        var screen = device.Do("wait 1200", "screen");
+        var screen = device.Do("wait 4200", "screen");
         Assert.Contains("audio_play ImageButton image=media_play\n        audio_name TextView \"tone.wav\"", screen);
         var played = Sound.Speaker(device);
-        Assert.Equal(44100, played.Length);
-        Assert.True(Sound.Holds(played, 0, Sound.Samples(tone), 0, 44100));
+        Assert.Equal(4 * 44100, played.Length);
+        Assert.True(Sound.Holds(played, 0, Sound.Samples(tone), 0, 4 * 44100));
 
         screen = device.Do("tap AudioClipList 39 audio_play", "tap AudioClipList 39 audio_play", "screen");
         Assert.Contains("audio_play ImageButton image=media_play\n        audio_name TextView \"tone.wav\"", screen);
         var stoppedAt = Sound.Speaker(device).Length;
         device.Do("wait 600");
-        Assert.InRange(stoppedAt, 1, 40000);
+        Assert.InRange(stoppedAt, 1, 4 * 44100 - 1);
         Assert.Empty(Sound.Speaker(device));
     }
 

@@ -193,8 +193,9 @@ public class CaptureTests
         Assert.Contains("LongPlayButton ImageButton image=player_play", screen);
         Assert.Contains("last frame drew: camera preview: red.jpg", screen);
 
+        // A short play is the last six frames, six seconds here: it ends on its own after the two 3 s answers.
         Assert.Contains("ShortPlayButton ImageButton image=player_stop", device.Do("tap ShortPlayButton", "screen"));
-        Assert.Contains("ShortPlayButton ImageButton image=player_playhalf", device.Do("tap ShortPlayButton", "screen"));
+        Assert.Contains("ShortPlayButton ImageButton image=player_playhalf", device.Do("wait 2000", "screen"));
     }
 
     [Fact]
