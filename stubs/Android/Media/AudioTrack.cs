@@ -1,4 +1,4 @@
-// Stand-in for Android.Media.AudioTrack, the speaker: plays in real time (paced by the sample rate) and appends what it plays to AndroidStub.Device.SpeakerWav.
+// Stand-in for Android.Media.AudioTrack, the speaker: plays in real time (paced by the sample rate) and appends what it plays to AndroidStub.Device.SpeakerWav while its device runs.
 using System;
 using System.Diagnostics;
 using System.IO;
@@ -23,6 +23,7 @@ namespace Android.Media
 		long _framesPlayed;
 		long _framesAtPlay;
 		readonly Stopwatch _clock = new Stopwatch();
+		readonly object _device = AndroidStub.Host.Loop;
 
 		public AudioTrack(Stream streamType, int sampleRateInHz, ChannelOut channelConfig, Encoding audioFormat, int bufferSizeInBytes, AudioTrackMode mode)
 		{
@@ -124,7 +125,7 @@ namespace Android.Media
 					}
 					if (_state != TrackState.Playing)
 						return done * _bytesPerFrame;
-					Speaker.Append(ToSpeakerFormat(audioData, offsetInBytes + done * _bytesPerFrame, n));
+					Speaker.Append(_device, ToSpeakerFormat(audioData, offsetInBytes + done * _bytesPerFrame, n));
 					_framesPlayed += n;
 				}
 				done += n;
@@ -160,11 +161,15 @@ namespace Android.Media
 		public const int SampleRate = 44100;
 		const int Channels = 2;
 		const int HeaderSize = 44;
-		static readonly object Gate = new object();
+		internal static readonly object Gate = new object();
 
-		public static void Append(byte[] pcm16Stereo)
+		/// <summary>Adds what a track made on the device plays; once that device is switched off, nothing reaches its folder.</summary>
+		public static void Append(object device, byte[] pcm16Stereo)
 		{
 			lock (Gate) {
+				var running = AndroidStub.Host.Loop;
+				if (device != running || (running != null && running.Stopped))
+					return;
 				using (var fs = new FileStream(AndroidStub.Device.SpeakerWav, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite)) {
 					var w = new BinaryWriter(fs);
 					if (fs.Length < HeaderSize) {

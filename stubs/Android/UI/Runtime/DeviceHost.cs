@@ -137,6 +137,8 @@ namespace AndroidStub
 					Host.Loop.Invoke(application.OnTerminate);
 				Application.Context = null;
 				Host.Loop.Stop();
+				// Sound still playing goes silent: a write to the speaker under way ends before this returns.
+				lock (Android.Media.Speaker.Gate) { }
 			}
 			Console.SetOut(_savedOut);
 			_running = null;

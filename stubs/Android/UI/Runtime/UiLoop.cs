@@ -25,6 +25,10 @@ namespace AndroidStub
 			_thread.Start();
 		}
 
+		internal bool Stopped {
+			get { lock (_queue) return _stopped; }
+		}
+
 		internal bool IsCurrent {
 			get { return Thread.CurrentThread == _thread; }
 		}
