@@ -131,10 +131,17 @@ namespace AndroidStub
 				return;
 			_disposed = true;
 			if (Host.Loop != null) {
-				// The device is switched off: the app is told it terminates, so its data layer's worker stops.
+				// The device is switched off: its windows go, so their render threads end, then the app
+				// is told it terminates, so its data layer's worker stops.
 				var application = Application.Context as Application;
-				if (application != null)
-					Host.Loop.Invoke(application.OnTerminate);
+				Host.Loop.Invoke(() => {
+					foreach (var record in ActivityManager.Stack) {
+						foreach (var overlay in record.Overlays)
+							overlay.Detach();
+						record.Window?.Detach();
+					}
+					application?.OnTerminate();
+				});
 				Application.Context = null;
 				Host.Loop.Stop();
 				// Sound still playing goes silent: a write to the speaker under way ends before this returns.
