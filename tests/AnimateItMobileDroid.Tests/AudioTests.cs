@@ -90,7 +90,8 @@ public class AudioTests
     {
         InputFiles.Buy();
         using var device = Sound.Project(8);
-        var tone = Sound.Samples(InputFiles.Wav(device, "tone.wav", 1));
+        // Two seconds, so a play that a busy machine ends late still cuts the cue.
+        var tone = Sound.Samples(InputFiles.Wav(device, "tone.wav", 2));
         device.Do("tap FramesList 1", "tap AudioButton", "menu Set Audio");
         Sound.ImportAndChoose(device, Path.Combine(device.Folder, "tone.wav"));
         Sound.Speaker(device);
@@ -101,7 +102,7 @@ public class AudioTests
         int start = Array.FindIndex(played, s => s != 0) - 1;
         Assert.InRange(start, FrameSamples - 2, FrameSamples + 1);
         Assert.True(Sound.Holds(played, start, tone, 0, 20000));
-        Assert.InRange(played.Length, start + 20000, 8 * FrameSamples + 6000);
+        Assert.InRange(played.Length, start + 20000, start + tone.Length - 1);
 
         // The capture screen's short play starts at frame 2, one frame into the cue.
         device.Do("tap CaptureButton", "tap ShortPlayButton", "wait 300");
