@@ -91,6 +91,24 @@ public class ClipEditTests
     }
 
     [Fact]
+    public void DuplicateKeepsItsCueWhenTheOriginalsIsCleared()
+    {
+        using var env = new Env();
+        var (project, clip) = env.NewProject();
+        env.AddFrames(project, clip, 2);
+        var editor = Editor(env, project, clip);
+        editor.SetAudioForSelection(-8);
+        editor.DuplicateSelection.Execute(null);
+
+        Select(editor, 0, 0);
+        editor.ClearAudioForSelection();
+
+        Assert.Equal(new[] { false, true, false }, editor.Frames.Select(f => f.HasAudioCue));
+        var cue = Assert.Single(env.Data.GetAudioCuesForClip(project, clip));
+        Assert.Equal((-8, 1), (cue.Item1.clipId, cue.Item2));
+    }
+
+    [Fact]
     public void ReverseSelectionMirrorsIt()
     {
         using var env = new Env();

@@ -667,6 +667,12 @@ namespace AnimateItMobile.Core.DataLayer
 					var order = NextFrameOrder(db.Value, frame.clip_id);
 					frame._id = newId;
 					frame.frame_order = order;
+					// The copy gets a cue of its own, so either frame's cue can change alone.
+					if (frame.audioCue != null) {
+						var cue = db.Value.Get<AudioCue>(frame.audioCue.Value);
+						db.Value.Insert(cue);
+						frame.audioCue = cue._id;
+					}
 					db.Value.Insert(frame);
 					return newId;
 				}
