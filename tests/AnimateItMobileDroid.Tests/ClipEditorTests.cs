@@ -134,13 +134,13 @@ public class ClipEditorTests
     public void ChromaKeySettingsFollowTheSelectedFrameAndBackgroundsImport()
     {
         using var device = EditorWithFrames(2);
-        device.Do("tap ChromaKeyButton", "check chromaModeBlueRadio", "progress chromaColorToleranceBar 40", "back");
+        device.Do("tap ChromaKeyButton", "check chromaModeBlueRadio", "progress chromaColorToleranceBar 29", "back");
         var screen = device.Do("tap FramesList 1", "tap ChromaKeyButton", "screen");
         Assert.Contains("chromaModeGreenRadio RadioButton checked", screen);
         Assert.Contains("chromaColorToleranceBar SeekBar progress=50/100", screen);
         screen = device.Do("back", "tap FramesList 0", "tap ChromaKeyButton", "screen");
         Assert.Contains("chromaModeBlueRadio RadioButton checked", screen);
-        Assert.Contains("chromaColorToleranceBar SeekBar progress=40/100", screen);
+        Assert.Contains("chromaColorToleranceBar SeekBar progress=29/100", screen);
 
         File.WriteAllText(Path.Combine(device.Folder, "note.jpg"), "not an image");
         screen = device.Do("tap chromaImportButton", "pick " + Path.Combine(device.Folder, "note.jpg"), "screen");

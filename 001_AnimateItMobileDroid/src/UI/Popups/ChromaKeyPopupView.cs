@@ -59,9 +59,9 @@ namespace AnimateItMobile.Droid.UI.Popups
                     chromaMode.Check(IdForChromaColor(x.Value.KeyColor));
                     enabled.Checked = x.Value.Enabled;
                     // Tolerances run from 0 to 1 in the config and from 0 to 100 on the bar. For
-                    // example, 0.35 becomes progress 35, and fractions below 0.01 are truncated.
-                    colorTolerance.Progress = (int)(x.Value.ColorTolerance * 100);
-                    greyTolerance.Progress = (int)(x.Value.GreyTolerance * 100);
+                    // example, 0.35 becomes progress 35; the nearest whole number is taken.
+                    colorTolerance.Progress = (int)Math.Round(x.Value.ColorTolerance * 100);
+                    greyTolerance.Progress = (int)Math.Round(x.Value.GreyTolerance * 100);
                 });
 
             chromaMode.CheckedChange += (s2, ev2) =>
