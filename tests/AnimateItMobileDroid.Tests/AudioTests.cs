@@ -111,6 +111,33 @@ public class AudioTests
     }
 
     [Fact]
+    public void FloatCueStartingOnAMixReadBoundaryIsHeardAtItsTime()
+    {
+        InputFiles.Buy();
+        using var device = Sound.Project(2);
+        // Half a second of a tone as 32-bit float mono, read as an mp3 is.
+        var path = Path.Combine(device.Folder, "float.wav");
+        using (var w = new BinaryWriter(File.Create(path)))
+        {
+            w.Write("RIFF"u8); w.Write(36 + 22050 * 4); w.Write("WAVEfmt "u8);
+            w.Write(16); w.Write((short)3); w.Write((short)1); w.Write(44100); w.Write(44100 * 4); w.Write((short)4); w.Write((short)32);
+            w.Write("data"u8); w.Write(22050 * 4);
+            for (int i = 0; i < 22050; i++)
+                w.Write((float)(0.25 * Math.Sin(i * 2 * Math.PI * 440 / 44100)));
+        }
+        device.Do("tap EditorOverflowButton", "menu menu_settings", "progress FrameRateSlider 0", "back");
+        device.Do("tap FramesList 1", "tap AudioButton", "menu Set Audio");
+        Sound.ImportAndChoose(device, path);
+        Sound.Speaker(device);
+
+        // At 1 fps frame 2 starts at 1 s, where one of the mix's reads ends.
+        device.Do("tap LongPlayButton", "wait 300");
+        var played = Sound.Speaker(device);
+        Assert.InRange(Array.FindIndex(played, s => s != 0) - 1, 44100 - 2, 44100 + 1);
+        Assert.True(played.Skip(44100).Take(20000).Max(s => Math.Abs((int)s)) > 4000, "the cue is heard");
+    }
+
+    [Fact]
     public void PlayAllPlaysTheProjectsBackgroundAudio()
     {
         InputFiles.Buy();

@@ -56,10 +56,14 @@ namespace AnimateItMobile.Droid.Audio
             if (samples.WaveFormat.SampleRate != SampleRate)
                 samples = new WdlResamplingSampleProvider(samples, SampleRate);
 
-            var placed = new OffsetSampleProvider(samples) { DelayBy = clip.TimelineStart };
             if (take != null)
-                placed.Take = take.Value;
-            return new VolumeSampleProvider(placed) { Volume = clip.Volume };
+                samples = samples.Take(take.Value);
+            // Placed after a stretch of silence rather than by OffsetSampleProvider's DelayBy:
+            // NAudio 2.2.1 asks the source for 0 samples past the buffer's end when a delay ends
+            // on a read's end, and a float source (mp3, float wav) throws there.
+            if (clip.TimelineStart > TimeSpan.Zero)
+                samples = new ConcatenatingSampleProvider(new[] { new SilenceProvider(samples.WaveFormat).ToSampleProvider().Take(clip.TimelineStart), samples });
+            return new VolumeSampleProvider(samples) { Volume = clip.Volume };
         }
 
         /// <summary>
