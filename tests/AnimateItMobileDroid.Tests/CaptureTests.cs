@@ -1,3 +1,6 @@
+using Android.Hardware;
+using AnimateItMobile.Core.Util;
+using AnimateItMobile.Droid.CameraApi;
 using SkiaSharp;
 using Xamarin.InAppBilling;
 using Xunit;
@@ -175,6 +178,26 @@ public class CaptureTests
         screen = device.Do("tap chromaImportButton", "pick " + notImage, "wait 300", "screen");
         Assert.Contains("An error occurred opening the selected image", screen);
         Assert.Contains("items=5", device.Do("button Ok", "screen"));
+    }
+
+    [Fact]
+    public void TwoFeedCapturesBeforeTheNextPreviewFrameEachGetAFrame()
+    {
+        using var device = new AppDevice();
+        Task<byte[]>[] captures = null;
+        Camera camera = null;
+        AndroidStub.Device.UiContext.Send(_ =>
+        {
+            camera = Camera.Open(0);
+            camera.StartPreview();
+            var parameters = camera.GetParameters();
+            var size = new SizeInt(parameters.PreviewSize.Width, parameters.PreviewSize.Height);
+            captures = new[] { 0, 1 }.Select(_ => CameraImageCapture.CaptureFromFeed(camera, 0, size, parameters.PreviewFormat, null, 95)).ToArray();
+        }, null);
+
+        Assert.True(Task.WaitAll(captures, 5000), "both captures end");
+        Assert.All(captures, c => Assert.NotNull(SKBitmap.Decode(c.Result)));
+        camera.Release();
     }
 
     [Fact]

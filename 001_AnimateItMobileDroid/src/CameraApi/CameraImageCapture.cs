@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Threading.Tasks;
 using Android.Graphics;
@@ -18,6 +19,14 @@ namespace AnimateItMobile.Droid.CameraApi
 		/// </summary>
 		public static readonly ImageFormatType[] DecodablePreviewFormats = { ImageFormatType.Nv21, ImageFormatType.Yuy2 };
 
+		// Feed requests waiting for a preview frame, oldest first, and the camera they wait on. Each
+		// frame goes to the oldest, so a request made before the last one had its frame still gets
+		// a frame of its own. Frames are encoded one after another, so the requests end in the
+		// order asked.
+		static readonly Queue<Func<byte[], bool>> WaitingForFrame = new Queue<Func<byte[], bool>>();
+		static Camera _waitingCamera;
+		static Task _encoding = Task.CompletedTask;
+
 		/// <summary>
 		/// Lets framesToSkip preview frames pass, then encodes the next one to JPEG at the given
 		/// quality. previewSize and format must be those the preview runs at, and format one of
@@ -28,15 +37,17 @@ namespace AnimateItMobile.Droid.CameraApi
 			var completion = new TaskCompletionSource<byte[]>();
 			int framesSeen = 0;
 
-			camera.SetPreviewCallback(new PreviewCallback((data, cam) =>
+			// Requests left waiting on a camera since closed get no frame.
+			if (camera != _waitingCamera)
+				WaitingForFrame.Clear();
+			_waitingCamera = camera;
+			WaitingForFrame.Enqueue(data =>
 			{
 				if (framesSeen++ < framesToSkip)
-					return;
-
-				cam.SetPreviewCallback(null);
+					return false;
 
 				// Encoded off the camera's thread so the live view does not stall.
-				Task.Run(() =>
+				_encoding = _encoding.ContinueWith(_ =>
 				{
 					try
 					{
@@ -52,6 +63,15 @@ namespace AnimateItMobile.Droid.CameraApi
 						completion.TrySetException(e);
 					}
 				});
+				return true;
+			});
+
+			camera.SetPreviewCallback(new PreviewCallback((data, cam) =>
+			{
+				if (WaitingForFrame.Peek()(data))
+					WaitingForFrame.Dequeue();
+				if (WaitingForFrame.Count == 0)
+					cam.SetPreviewCallback(null);
 			}));
 
 			return completion.Task;
