@@ -20,25 +20,17 @@ namespace ReactiveUI
 	public class ReactiveCommand<T> : IObservable<T>, ICommand
 	{
 		readonly Subject<T> _executed = new Subject<T>();
-		readonly IObservable<bool> _canExecute;
-		IDisposable _canExecuteSubscription;
 		bool _canExecuteLatest = true;
 		EventHandler _canExecuteChanged;
 
+		/// <summary>
+		/// canExecute is subscribed at once, so its current value is read while the command is built.
+		/// </summary>
 		public ReactiveCommand(IObservable<bool> canExecute)
 		{
-			_canExecute = canExecute;
-		}
-
-		/// <summary>
-		/// canExecute is first subscribed when someone asks about it, so a view model may build it
-		/// from properties that its constructor sets later.
-		/// </summary>
-		void WatchCanExecute()
-		{
-			if (_canExecute == null || _canExecuteSubscription != null)
+			if (canExecute == null)
 				return;
-			_canExecuteSubscription = _canExecute.Subscribe(x => {
+			canExecute.Subscribe(x => {
 				if (x == _canExecuteLatest)
 					return;
 				_canExecuteLatest = x;
@@ -47,13 +39,12 @@ namespace ReactiveUI
 		}
 
 		public event EventHandler CanExecuteChanged {
-			add { WatchCanExecute(); _canExecuteChanged += value; }
+			add { _canExecuteChanged += value; }
 			remove { _canExecuteChanged -= value; }
 		}
 
 		public bool CanExecute(object parameter)
 		{
-			WatchCanExecute();
 			return _canExecuteLatest;
 		}
 

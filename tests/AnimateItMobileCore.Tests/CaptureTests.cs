@@ -97,6 +97,7 @@ public class CaptureTests
         using var env = new Env();
         var (project, clip) = env.NewProject();
         var capture = Capture(env, project, clip);
+        capture.StoreCapturedFrame(new byte[] { 1 }, new byte[] { 1 }, new byte[] { 1 });
 
         capture.CameraSettings.CameraTransparency = 40;
         Assert.Equal(0.8f, capture.EffectiveCameraOpacity, 4);

@@ -74,6 +74,15 @@ public class SettingsTests
         commands.Undo();
         Assert.Equal("My Animation 1", env.Data.GetProjectDetails(project).Name);
         commands.Undo();
+
+        // Undo inside a group undoes it so far; a command after that is its own undo step.
+        commands.BeginGroup();
+        commands.SetProjectName(project, "C");
+        commands.Undo();
+        commands.SetProjectName(project, "D");
+        commands.EndGroup();
+        commands.Undo();
+        Assert.Equal("My Animation 1", env.Data.GetProjectDetails(project).Name);
     }
 
     [Fact]

@@ -58,6 +58,9 @@ namespace AnimateItMobile.Core.CommandInterface
         /// </summary>
         public void Undo()
         {
+            // An open group is closed first: it moves to the redo stack, so later commands must
+            // not be added to it.
+            EndGroup();
             if (_undoBuffer.Any())
             {
                 var cmd = _undoBuffer.Pop();

@@ -60,15 +60,16 @@ namespace AnimateItMobile.Core.DataLayer
         }
 
         /// <summary>
-        /// FileMode.Create replaces any existing file at the path. The stream is closed only if
-        /// Write does not throw.
+        /// FileMode.Create replaces any existing file at the path. The stream is closed even if
+        /// Write throws.
         /// </summary>
         public static void WriteBytesToFile(string path, byte[] data)
         {
-            var output = new FileStream(path, FileMode.Create);
-            output.Write(data, 0, data.Length);
-            output.Flush();
-            output.Close();
+            using (var output = new FileStream(path, FileMode.Create))
+            {
+                output.Write(data, 0, data.Length);
+                output.Flush();
+            }
         }
 
         /// <summary>

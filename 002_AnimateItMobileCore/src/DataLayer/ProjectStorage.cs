@@ -25,12 +25,11 @@ namespace AnimateItMobile.Core.DataLayer
                 Directory.CreateDirectory(projectsDir);
             }
 
-            // The .nomedia marker keeps Android media scanners from indexing the frame images. The
-            // stream returned by File.Create is not disposed here.
+            // The .nomedia marker keeps Android media scanners from indexing the frame images.
             var noMediaFile = Path.Combine(projectsDir, AndroidNoMediaFile);
-            if (!File.Exists(noMediaFile))
+            if (androidNoMedia && !File.Exists(noMediaFile))
             {
-                File.Create(noMediaFile);
+                File.Create(noMediaFile).Dispose();
             }
 
             // The pool opens the connection on first use and closes it when the last holder

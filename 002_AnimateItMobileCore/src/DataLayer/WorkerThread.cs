@@ -31,15 +31,14 @@ namespace AnimateItMobile.Core.DataLayer
 
         public void Dispose()
         {
-            // Only sets a flag; the loop stops after its current pass and the thread is not
-            // joined. Items still queued are never run, and their callers stay blocked in
-            // SignalAndWait.
+            // Only sets a flag and the thread is not joined. The loop still runs the items already
+            // queued, so their callers are released, and then stops.
             _isDisposed = true;
         }
 
         private void ThreadRun(object state)
         {
-            while (!_isDisposed)
+            while (!_isDisposed || !_workItems.IsEmpty)
             {
                 // Each item gets a two-party barrier, so the caller waits until the result is
                 // stored.

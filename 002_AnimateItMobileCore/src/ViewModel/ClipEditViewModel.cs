@@ -119,6 +119,10 @@ namespace AnimateItMobile.Core.ViewModel {
       Back = ReactiveCommand.Create();
       ShowClips = ReactiveCommand.Create();
 
+      // The selection must exist before the commands below, which read SelectedIndices as they
+      // are built, and before SetClip, because RefreshFrames selects frame 0 through it.
+      _timelineSelection = new RangeSelectionViewModel<FrameViewModel>(_frames);
+
       // SelectedIndices is raised by hand from SelectionChanged, and that drives whether the
       // commands are enabled.
       var hasSelection = this.WhenAnyValue(
@@ -140,9 +144,6 @@ namespace AnimateItMobile.Core.ViewModel {
       ReverseSelection = ReactiveCommand.Create(hasSelection);
       ReverseSelection.Subscribe(x => ReverseSelectionImpl());
 
-      // The selection must exist before SetClip below, because RefreshFrames selects frame 0
-      // through it.
-      _timelineSelection = new RangeSelectionViewModel<FrameViewModel>(_frames);
       _timelineSelection.SelectionChanged.Subscribe(_ => {
           this.RaisePropertyChanged("SelectedIndices");
           this.RaisePropertyChanged("SelectedFrames");

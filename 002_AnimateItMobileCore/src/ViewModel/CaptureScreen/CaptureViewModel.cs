@@ -280,8 +280,8 @@ namespace AnimateItMobile.Core.ViewModel.CaptureScreen
         /// </summary>
         private void UpdateCameraOpacity()
         {
-            // OnionSkinFrame always returns an observable, so this branch is never taken.
-            if (OnionSkinFrame == null)
+            // No frame to overlay: the clip has no frames.
+            if (_onionSkinFrame.Value == null)
             {
                 EffectiveCameraOpacity = 1.0f;
             }
@@ -308,7 +308,8 @@ namespace AnimateItMobile.Core.ViewModel.CaptureScreen
 
         /// <summary>
         /// The frame is stored once, outside undo/redo; only adding it to the clip is undoable.
-        /// Undo deletes the frame, so redo appends an id that DeleteFrame has already removed.
+        /// Undo deletes the frame, which DeleteFrame only takes out of the clip, so redo appends the
+        /// same id again.
         /// </summary>
         public void StoreCapturedFrame(byte[] rawJpeg, byte[] previewJpeg, byte[] thumbJpeg)
         {
