@@ -27,8 +27,13 @@ namespace AnimateItMobile.Droid
             this.onDispose = onDispose;
         }
 
+        /// <summary>
+        /// Gives the bitmap back once; later calls do nothing.
+        /// </summary>
         public void Dispose()
         {
+            if (isDisposed)
+                return;
             isDisposed = true;
             onDispose?.Invoke(this, androidBmp);
         }
@@ -134,16 +139,19 @@ namespace AnimateItMobile.Droid
         private void Free(CachedBitmap bitmap, Bitmap androidBmp)
         {
             // Once the cache is disposed, returned bitmaps are not pooled and are left as they
-            // are.
-            if (!isDisposed)
+            // are. The lock keeps the pool whole while other threads load or flush.
+            lock (this)
             {
-                allocatedBitmaps.Remove(bitmap);
-                lruCache.Add(androidBmp);
-
-                while (lruCache.Count > maxSize)
+                if (!isDisposed)
                 {
-                    lruCache[0].Recycle();
-                    lruCache.RemoveAt(0);
+                    allocatedBitmaps.Remove(bitmap);
+                    lruCache.Add(androidBmp);
+
+                    while (lruCache.Count > maxSize)
+                    {
+                        lruCache[0].Recycle();
+                        lruCache.RemoveAt(0);
+                    }
                 }
             }
         }

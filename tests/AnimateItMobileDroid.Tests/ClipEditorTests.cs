@@ -1,5 +1,7 @@
 using System.Text.RegularExpressions;
+using AnimateItMobile.Droid;
 using AnimateItMobile.Droid.Billing;
+using SkiaSharp;
 using Xamarin.InAppBilling;
 using Xunit;
 
@@ -150,6 +152,18 @@ public class ClipEditorTests
         var picture = Directory.GetFiles(device.Folder, "1.jpg", SearchOption.AllDirectories).First(x => x.Contains("raw"));
         screen = device.Do("button Ok", "tap chromaImportButton", "pick " + picture, "screen");
         Assert.Contains("chromaBackgroundImageList RecyclerView items=5", screen);
+    }
+
+    [Fact]
+    public void ThumbnailGivenBackTwiceIsLentToOneHolderOnly()
+    {
+        using var bitmap = new SKBitmap(16, 12);
+        var jpeg = bitmap.Encode(SKEncodedImageFormat.Jpeg, 85).ToArray();
+        var cache = new BitmapCache(5);
+        var thumb = cache.Load(new MemoryStream(jpeg));
+        thumb.Dispose();
+        thumb.Dispose();
+        Assert.NotSame(cache.Load(new MemoryStream(jpeg)).AndroidBmp, cache.Load(new MemoryStream(jpeg)).AndroidBmp);
     }
 
     [Fact]

@@ -54,11 +54,11 @@ public class ProjectsScreenTests
         Assert.DoesNotContain("selected_checkbox", screen);
         Assert.Contains("NewProjectButton", screen);
 
-        // Delete with nothing selected leaves selection mode, yet still asks, about 0 projects.
+        // Delete with nothing selected leaves selection mode and asks nothing.
         screen = device.Do("longtap ProjectsListView 0", "tap ProjectsListView 0", "menu ToolbarMenuItemDelete", "screen");
-        Assert.Contains("\"Are you sure you want to delete the 0 selected projects?\"", screen);
+        Assert.DoesNotContain("dialog", screen);
         Assert.Contains("NewProjectButton", screen);
-        Assert.Contains("items=1", device.Do("button Delete", "screen"));
+        Assert.Contains("items=1", screen);
     }
 
     [Fact]

@@ -34,9 +34,9 @@ namespace AnimateItMobile.Droid.FrameRenderer
         {
             if (TextureId != -1)
             {
-                // TextureId is not reset to -1 here. Update overwrites it straight after, but a
-                // repeated Dispose deletes the same id again.
+                // Reset, so a repeated Dispose does not delete an id GL may have handed out again.
                 GLES20.GlDeleteTextures(1, new int[] { TextureId }, 0);
+                TextureId = -1;
             }
         }
 

@@ -30,5 +30,10 @@ namespace Android.Media
 			thread.IsBackground = true;
 			thread.Start();
 		}
+
+		/// <summary>Each click makes and releases its own track, so nothing is held here.</summary>
+		public void Release()
+		{
+		}
 	}
 }

@@ -220,16 +220,23 @@ namespace AnimateItMobile.Droid.UI.Activities
                 ICursor cursor = contentResolver.Query(uri, projection, null, null, null);
 
                 // A provider returning no row or no cursor is treated as an error, which would end
-                // the import with an exception.
-                if (cursor != null && cursor.Count != 0)
+                // the import with an exception. The cursor is closed either way.
+                try
                 {
-                    int cindex = cursor.GetColumnIndexOrThrow(displayNameProj);
+                    if (cursor != null && cursor.Count != 0)
+                    {
+                        int cindex = cursor.GetColumnIndexOrThrow(displayNameProj);
 
-                    cursor.MoveToFirst();
-                    return cursor.GetString(cindex);
+                        cursor.MoveToFirst();
+                        return cursor.GetString(cindex);
+                    }
+                    else
+                        throw new InvalidOperationException();
                 }
-                else
-                    throw new InvalidOperationException();
+                finally
+                {
+                    cursor?.Close();
+                }
             }
             else
                 return System.IO.Path.GetFileName(uri.Path);

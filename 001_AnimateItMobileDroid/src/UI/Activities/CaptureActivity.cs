@@ -329,9 +329,9 @@ namespace AnimateItMobile.Droid.UI.Activities
 		}
 
 	/// <summary>
-	/// Enter and Space act as shutter keys on key down only. Key up is passed to the base class, so
-	/// each press captures exactly one frame. These keys return true, so they are consumed and
-	/// never reach the focused widget.
+	/// Enter and Space act as shutter keys on key down. Key up is passed to the base class and the
+	/// repeats of a held key capture nothing, so each press captures exactly one frame. These keys
+	/// return true, so they are consumed and never reach the focused widget.
 	/// </summary>
 	public override bool DispatchKeyEvent(KeyEvent e)
 	{
@@ -340,11 +340,13 @@ namespace AnimateItMobile.Droid.UI.Activities
 			switch (e.KeyCode)
 			{
 				case Keycode.Enter:
-					ViewModel.Capture.Execute(null);
+					if (e.RepeatCount == 0)
+						ViewModel.Capture.Execute(null);
 					return true;
 
 				case Keycode.Space:
-					ViewModel.Capture.Execute(null);
+					if (e.RepeatCount == 0)
+						ViewModel.Capture.Execute(null);
 					return true;
 			}
 		}
@@ -466,6 +468,7 @@ namespace AnimateItMobile.Droid.UI.Activities
 		_bitmapCache = null;
 		_bgCache.Dispose();
 		_bgCache = null;
+		_mediaActionSound.Release();
 		// Call parent implementation last
 		base.OnDestroy();
 	}

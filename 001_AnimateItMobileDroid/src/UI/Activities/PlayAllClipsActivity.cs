@@ -54,9 +54,9 @@ namespace AnimateItMobile.Droid.UI.Activities
 			_dCreate.Add(new PlaybackGLViewController(myGL, ViewModel, _bgCache));
 
 			// The screen closes itself once the whole sequence has played.
-			ViewModel.Finished.Subscribe(_ => {
+			_dCreate.Add(ViewModel.Finished.Subscribe(_ => {
 				this.Finish();
-			});
+			}));
 
 			TriggerPlayback ();
 		}

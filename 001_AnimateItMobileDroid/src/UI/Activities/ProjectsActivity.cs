@@ -162,6 +162,8 @@ namespace AnimateItMobile.Droid.UI.Activities {
                 while((line = bufferedReader.ReadLine()) != null) {
                     log.Append(line + "\r\n");
                 }
+                bufferedReader.Close();
+                process.Destroy();
                 return log.ToString();
             } catch(Java.IO.IOException) {
                 return "";
@@ -293,10 +295,10 @@ namespace AnimateItMobile.Droid.UI.Activities {
 
         private void ShowDeletePrompt() {
             var selectedProjectCount = this.ViewModel.GetSelectedProjectCount();
-            // With nothing selected, edit mode is turned off, but the prompt still opens and asks
-            // about deleting 0 projects.
+            // With nothing selected, edit mode is turned off and there is nothing to ask about.
             if(selectedProjectCount == 0) {
                 this.ViewModel.IsInEditMode = false;
+                return;
             }
             new Android.App.AlertDialog.Builder(this)
                 .SetMessage(string.Format("Are you sure you want to delete the {0} selected {1}?", selectedProjectCount, (selectedProjectCount == 1 ? "project" : "projects")))

@@ -95,9 +95,11 @@ namespace AnimateItMobile.Droid.UI.GLViewControllers
 			isDisposed = true;
 			_disposables.Dispose ();
 			// The SurfaceTexture is released after the controller is disposed, so the camera does
-			// not keep writing into it.
-			if (_cameraSurface != null) {
-				_cameraSurface.Release ();
+			// not keep writing into it. The lock waits for a draw that is updating it.
+			lock (this) {
+				if (_cameraSurface != null) {
+					_cameraSurface.Release ();
+				}
 			}
 		}
 
@@ -143,8 +145,10 @@ namespace AnimateItMobile.Droid.UI.GLViewControllers
 
 			// Latches the newest camera image into the texture; it must run on the GL thread
 			// before drawing.
-			if (_cameraSurface != null)
-				_cameraSurface.UpdateTexImage ();
+			lock (this) {
+				if (!isDisposed && _cameraSurface != null)
+					_cameraSurface.UpdateTexImage ();
+			}
 
 			var frameDescriptor = GetFrameDescriptor (_cameraTextureId, _cameraController.PreviewSize);
 

@@ -62,6 +62,7 @@ namespace Android.Database
 		int GetColumnIndexOrThrow(string columnName);
 		bool MoveToFirst();
 		string GetString(int columnIndex);
+		void Close();
 	}
 }
 
@@ -103,6 +104,11 @@ namespace AndroidStub
 		public string GetString(int columnIndex)
 		{
 			return _rows[_position][columnIndex];
+		}
+
+		/// <summary>The rows are only memory, so there is nothing to free.</summary>
+		public void Close()
+		{
 		}
 	}
 }

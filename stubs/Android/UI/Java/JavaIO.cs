@@ -73,6 +73,11 @@ namespace Java.IO
 		{
 			return _reader.ReadLine();
 		}
+
+		public void Close()
+		{
+			_reader.Dispose();
+		}
 	}
 }
 

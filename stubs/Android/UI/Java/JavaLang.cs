@@ -141,6 +141,11 @@ namespace Java.Lang
 		public Stream InputStream {
 			get { return new MemoryStream(_output, false); }
 		}
+
+		/// <summary>The log is read whole when the process starts, so nothing is left running.</summary>
+		public void Destroy()
+		{
+		}
 	}
 }
 

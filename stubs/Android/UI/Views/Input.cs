@@ -53,5 +53,8 @@ namespace Android.Views
 		public KeyEventActions Action { get; private set; }
 
 		public Keycode KeyCode { get; private set; }
+
+		/// <summary>The console presses and releases a key, so it never repeats.</summary>
+		public int RepeatCount { get { return 0; } }
 	}
 }
