@@ -32,8 +32,9 @@ namespace AnimateItMobile.Droid
         {
             foreach (var item in loadedImages.Values)
             {
-                // Only finished loads are recycled; a load still running is left alone.
-                if (item.Value.IsCompleted)
+                // Only loads that succeeded are recycled; a load still running or one that failed
+                // is left alone.
+                if (item.Value.Status == TaskStatus.RanToCompletion)
                 {
                     item?.Value?.Result?.Recycle();
                 }

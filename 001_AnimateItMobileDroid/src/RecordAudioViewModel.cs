@@ -39,6 +39,7 @@ namespace AnimateItMobile.Droid
         private string _recordCommandText = "";
         private string _playCommandText = "";
         private int _currentFrameIndex;
+        private bool isDisposed;
 
         public RecordAudioViewModel(DataAccessLayer dataLayer, Guid projectId, int clipId, int frameIndex)
         {
@@ -114,11 +115,13 @@ namespace AnimateItMobile.Droid
         public IObservable<Unit> Finished => finished;
 
         /// <summary>
-        /// Only a stopped, unkept-or-kept recording file is removed here; a recording still in
-        /// progress is not deleted.
+        /// Stops a recording or playback in progress, then removes the take. A take still being
+        /// written is removed once its capture has ended.
         /// </summary>
         public void Dispose()
         {
+            isDisposed = true;
+            Stop();
             DeleteRecording();
         }
 
@@ -210,6 +213,8 @@ namespace AnimateItMobile.Droid
             var path = await AudioCaptureSession.Start(recordingLifetimeSource.Lifetime);
             RecordingPath = path;
             HasRecording = true;
+            if (isDisposed)
+                DeleteRecording();
         }
 
         private void PlayImpl()

@@ -187,5 +187,20 @@ public class AudioTests
         Assert.Contains(new[] { -1, 0 }, d => Sound.Holds(played, FrameSamples + d + 900, mic, 900, 2000));
     }
 
+    [Fact]
+    public void LeavingWhileRecordingOrPlayingStopsAndRemovesTheTake()
+    {
+        InputFiles.Buy();
+        using var device = Sound.Project(2);
+        var cache = Path.Combine(device.Folder, "data", "cache");
+        device.Do("mic " + InputFiles.Wav(device, "mic.wav", 0.3), "tap AudioButton", "menu Record Audio...", "tap RecordAudioRecord", "back", "wait 300");
+        Assert.Empty(Directory.GetFiles(cache, "audioCapture*"));
+
+        var screen = device.Do("tap AudioButton", "menu Record Audio...", "tap RecordAudioRecord", "tap RecordAudioRecord", "tap RecordAudioPlay", "screen");
+        Assert.Contains("RecordAudioPlay Button \"Stop\"", screen);
+        device.Do("back", "wait 300");
+        Assert.Empty(Directory.GetFiles(cache, "audioCapture*"));
+    }
+
     const string Mp3Tone = "//M4xAAVQIaMF1gQAH/clDluW5bO2duW5bvv+5DDFSMsfFBOYRmMYKGXERUSIWIzh3IcllgWHAwMDAwfeIAQBDLh/lN3L9IY4DfpDHAb+GOn3ZQEwffD4IHMBn+7p/y4Ph88BCDCCAAAAMiU//M4xAoXqT6cV5ugAAv//BoAnr7x+/phRecMzAw0OMUwKKHki4DxINjofCBhlIKAzQDCOg341IEOcOcUf8ipATIvE1/5iXSZMi8Xv/zEul0yLxeR/gqIgqCrP8sFQVER4NKAAAARiSD/P5////M4xAoWeHY+Xd4wAEDlLmj7yGASAcYDoKxg3gIGDcFmYoBpZwsFUHsycIZM5RRjOCemIYP+YAIbZgxANgYBFbS1pdAI6Tvfs/mGotTbY9nejM///6v6vqo6/6fR3//9MxEBBjJDzRMTR0DW//M4xA8WKHogANf6ZH8wEcDWMCMBqTBYxOQyBjFsNFLGaDBJgW8yfFA30oUzNOsyzDAw4AsFBEJACv6BJiZy9nvu7N3/Vs8dHp/0v/Zlr/s/kr3UxRVS/X/8rWELpjwUULmMiG7/mA5Abxgb//M4xBUU8HogANf6ZCDZmDvCaRkvd7gagIM8GFBhHJq2sZwliBmqfhlKF5hgAwOBtAYrtiD+Ruw37+/b0fd/mff///v+1W3e/vu/qoAAABbBQJKB/9/7r/u2hwEgFwQAAYBwGAYDaYM4TpiE//M4xCAVsGpGX14YAJRZshhXnVUVgYxwZhgWBaGGcMgFgrjBWAYBwAjG2Txs8D+orX91f7sqh///+n0oT+/+rxTcv7YAIBI44448wwD+IoI7vtCvjaFYBCQoBlzQAKHlGJYXjTx92H3CDY40//M4xCge+bKdlZuYAAC0gyEIMDZQ5UT14WiCIh04hOQ4gxDTH4zwpQcgho4y6UlGxj+Q8miCFAuk+tFSkl/zpsThw1L52irX/6RokxuiBAZZ/wGGwSAYbBL/+gPDjSHmkQHL/+GjolCUZPMi//M4xAsQSHX8H8wYAAiKnBEApZKwNhGjOVy57TkxdaMhMBo8JTolBWIoi/9Z2JatnK+Hbfw6sFqzvLed899Z3iJ/9KpMQU1FMy4xMDCqqqqqqqqqqqqqqqqqqqqqqqqqqqqqqqqqqqqqqqqq";
 }

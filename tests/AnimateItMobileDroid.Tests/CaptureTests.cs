@@ -126,6 +126,25 @@ public class CaptureTests
     }
 
     [Fact]
+    public void FocusAreaOfATapAtAnEdgeLiesAgainstIt()
+    {
+        using var device = new AppDevice();
+        Android.Graphics.Rect far = null, near = null;
+        AndroidStub.Device.UiContext.Send(_ =>
+        {
+            var camera = Camera.Open(0);
+            var parameters = camera.GetParameters();
+            CameraHelpers.SetAutofocusParameters(parameters, 1919, 1079, 1920, 1080);
+            far = parameters.FocusAreas[0].Rect;
+            CameraHelpers.SetAutofocusParameters(parameters, 0, 0, 1920, 1080);
+            near = parameters.FocusAreas[0].Rect;
+            camera.Release();
+        }, null);
+        Assert.Equal((700, 700, 1000, 1000), (far.Left, far.Top, far.Right, far.Bottom));
+        Assert.Equal((-1000, -1000, -700, -700), (near.Left, near.Top, near.Right, near.Bottom));
+    }
+
+    [Fact]
     public void FlipRotateTurnsCapturedFramesAndMenuShowsTheChoice()
     {
         using var device = OpenCapture();

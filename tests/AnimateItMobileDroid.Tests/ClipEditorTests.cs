@@ -1,4 +1,5 @@
 using System.Text.RegularExpressions;
+using AnimateItMobile.Core.DataLayer;
 using AnimateItMobile.Droid;
 using AnimateItMobile.Droid.Billing;
 using SkiaSharp;
@@ -152,6 +153,20 @@ public class ClipEditorTests
         var picture = Directory.GetFiles(device.Folder, "1.jpg", SearchOption.AllDirectories).First(x => x.Contains("raw"));
         screen = device.Do("button Ok", "tap chromaImportButton", "pick " + picture, "screen");
         Assert.Contains("chromaBackgroundImageList RecyclerView items=5", screen);
+    }
+
+    [Fact]
+    public void BackgroundCacheIsDisposedAfterALoadFailed()
+    {
+        var dir = Path.Combine(Path.GetTempPath(), "animateit-bg-" + Guid.NewGuid().ToString("N"));
+        using (var data = new DataAccessLayer(dir, true))
+        {
+            var cache = new BackgroundCache(data, data.CreateProject());
+            Assert.NotNull(cache.GetBitmapAsync(-1, BackgroundImageScale.Preview).Result);
+            Assert.ThrowsAny<Exception>(() => cache.GetBitmapAsync(99, BackgroundImageScale.Preview).Wait());
+            cache.Dispose();
+        }
+        Directory.Delete(dir, true);
     }
 
     [Fact]

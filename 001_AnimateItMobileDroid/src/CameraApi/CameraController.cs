@@ -196,10 +196,6 @@ namespace AnimateItMobile.Droid.CameraApi
 					parameters.FocusMode = GetFocusMode(parameters, _cameraSettings.LockAutofocus);
 				}
 
-				// Size and locks are applied here. The preview format is picked after this and
-				// goes to the camera only when the preview restarts.
-				_camera.SetParameters(parameters);
-
 				// If the default preview format cannot be decoded, the first supported one that
 				// can is used. If none fits, feed capture is disabled and CaptureFrame falls back
 				// to taking pictures.
@@ -219,6 +215,10 @@ namespace AnimateItMobile.Droid.CameraApi
 					}
 				}
 				_previewFormat = parameters.PreviewFormat;
+
+				// Size, locks and the preview format are applied together, before the preview
+				// starts.
+				_camera.SetParameters(parameters);
 
 				// Read back from parameters because the camera may not honour the requested size
 				// exactly.

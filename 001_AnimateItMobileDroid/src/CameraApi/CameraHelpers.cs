@@ -132,7 +132,7 @@ namespace AnimateItMobile.Droid.CameraApi
 
 		/// <summary>
 		/// Returns the top-left coordinate of an area of the given size centred on coord, pulled
-		/// inward when the centre lies within size/2 of the edge.
+		/// inward to lie against the edge when the centre lies within size/2 of it.
 		/// </summary>
 		static int Clamp(int coord, int size)
 		{
@@ -140,11 +140,11 @@ namespace AnimateItMobile.Droid.CameraApi
 			{
 				if (coord > 0)
 				{
-					return 1000 - size/2;
+					return 1000 - size;
 				}
 				else
 				{
-					return -1000 + size/2;
+					return -1000;
 				}
 			}
 			return coord - size/2; 

@@ -103,6 +103,17 @@ namespace AnimateItMobile.Droid.FrameRenderer
 		}
 
         /// <summary>
+        /// Detaches the context from this thread, then destroys the surface and the context.
+        /// </summary>
+        public void Release()
+        {
+            EGL14.EglMakeCurrent(mEGLDisplay, EGL14.EglNoSurface, EGL14.EglNoSurface, EGL14.EglNoContext);
+            EGL14.EglDestroySurface(mEGLDisplay, mEGLSurface);
+            EGL14.EglDestroyContext(mEGLDisplay, mEGLContext);
+            EGL14.EglReleaseThread();
+        }
+
+        /// <summary>
         /// Calls eglSwapBuffers.  Use this to "publish" the current frame.
         /// </summary>
         public void SwapBuffers()

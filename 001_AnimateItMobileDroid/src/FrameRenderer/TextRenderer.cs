@@ -14,12 +14,13 @@ namespace AnimateItMobile.Droid.FrameRenderer
 			// Ascent is negative (it lies above the baseline), so negating it gives the distance
 			// from the top of the bitmap to the baseline.
 			float baseline = -paint.Ascent();
-			int width = (int)(paint.MeasureText(text) + 0.5f);
+			// At least one pixel wide, as CreateBitmap throws for a zero dimension, so empty text
+			// gives an empty image.
+			int width = System.Math.Max(1, (int)(paint.MeasureText(text) + 0.5f));
 
 			// max height of the bitmap is the baseline, plus the descent of any letter in the text.
 			int height = (int)(baseline + paint.Descent() + 0.5f);
 
-			// Empty text yields width 0, and CreateBitmap throws for a zero dimension.
 			Bitmap image = Bitmap.CreateBitmap(width, height, Bitmap.Config.Argb8888);
 			image.EraseColor(Color.Transparent.ToArgb());
 

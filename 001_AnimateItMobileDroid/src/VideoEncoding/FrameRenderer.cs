@@ -50,9 +50,14 @@ namespace AnimateItMobile.Droid.VideoEncoding
 			_compositor = new FrameCompositor();
 		}
 
+		/// <summary>
+		/// Must run on the encoding thread, as the EGL context is released here.
+		/// </summary>
 		public void Dispose()
 		{
 			_bgCache.Dispose();
+			_frameCache.Dispose();
+			_eglContext.Release();
 		}
 
 		public void Render(int frameId)

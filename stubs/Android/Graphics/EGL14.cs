@@ -122,6 +122,23 @@ namespace Android.Opengl
 			return true;
 		}
 
+		/// <summary>Nothing is held for a surface or a context but the handle, which its holder drops.</summary>
+		public static bool EglDestroySurface(EGLDisplay dpy, EGLSurface surface)
+		{
+			return dpy == DefaultDisplay && surface != null;
+		}
+
+		public static bool EglDestroyContext(EGLDisplay dpy, EGLContext ctx)
+		{
+			return dpy == DefaultDisplay && ctx != null;
+		}
+
+		public static bool EglReleaseThread()
+		{
+			GlContext.Current = null;
+			return true;
+		}
+
 		/// <summary>Publishes the frame: the Surface learns which bitmaps it shows and is told the frame's presentation time.</summary>
 		public static bool EglSwapBuffers(EGLDisplay dpy, EGLSurface surface)
 		{

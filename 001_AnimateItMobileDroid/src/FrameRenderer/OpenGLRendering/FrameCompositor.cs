@@ -94,6 +94,9 @@ namespace AnimateItMobile.Droid.FrameRenderer.OpenGLRendering
                 // Each layer gets its own buffer the size of the crop. Layer transforms therefore
                 // work in full clip space and the cropped rectangle is never skipped.
                 var newFBO = _fboStack.PushNewFBO(cropped.Width, cropped.Height);
+                // The new buffer's memory is undefined, so it starts fully transparent.
+                GLES20.GlClearColor(0f, 0f, 0f, 0f);
+                GLES20.GlClear(GLES20.GlColorBufferBit);
 
                 try
                 {
@@ -117,7 +120,7 @@ namespace AnimateItMobile.Droid.FrameRenderer.OpenGLRendering
                 {
                     // This runs even when a layer throws. The layer is still composited and the
                     // buffer is freed, and the stack stays balanced. After a throw the composited
-                    // buffer may hold partly drawn or undefined content.
+                    // buffer may hold partly drawn content.
                     _fboStack.PopFBO();
 
                     // draw frame on master FBO using Layer's level alpha
@@ -227,8 +230,7 @@ namespace AnimateItMobile.Droid.FrameRenderer.OpenGLRendering
 
         private void RenderStoredLayer(FrameStoredLayer layer, bool extraFlip, SizeInt viewportSize)
         {
-            // A layer with no image leaves its buffer as allocated, which is still composited at
-            // the layer's opacity.
+            // A layer with no image leaves its buffer clear, so it adds nothing to the frame.
             if (layer.FrameImage == null || layer.FrameImage.AndroidBmp == null)
             {
                 return;

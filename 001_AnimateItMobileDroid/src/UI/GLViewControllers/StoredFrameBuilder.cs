@@ -66,15 +66,15 @@ namespace AnimateItMobile.Droid.UI.GLViewControllers
 					var backgroundImage = GetBackgroundImage (bgCache, frame.GetBackgroundImageId ());
 					layers.Add (new FrameStoredLayer {
 						Opacity = 1,
-						FrameImage = CachedBitmap.NoCache (frameImage),
+						FrameImage = cachedFrame ?? CachedBitmap.NoCache (frameImage),
 						ChromaConfig = frame.GetChromaConfig (),
 						DisplayTransform = frame.GetDisplayTransform (),
 						BackgroundImage = backgroundImage
 					});
 				} finally {
-					// The cached bitmap is disposed once the layer is built, and the layer wraps
-					// it as NoCache.
-					if (cachedFrame != null)
+					// The layer owns the cached bitmap and gives it back when the descriptor is
+					// disposed; it goes back here only if the layer was not built.
+					if (cachedFrame != null && layers.Count == 0)
 						cachedFrame.Dispose ();
 				}
 			}

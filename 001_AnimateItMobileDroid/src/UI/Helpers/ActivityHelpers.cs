@@ -28,10 +28,12 @@ namespace AnimateItMobile.Droid.UI.Helpers
 
         public static void MakeFullscreen(this View view)
         {
-            // API 19 is KitKat.
+            // API 19 is KitKat, which brought sticky immersive mode: the system bars stay hidden
+            // until swiped in, and hide again after a while.
             if ((int)Build.VERSION.SdkInt >= 19)
             {
-                var visibility = (int)view.SystemUiVisibility;
+                var visibility = (int)view.SystemUiVisibility
+                    | (int)(SystemUiFlags.HideNavigation | SystemUiFlags.Fullscreen | SystemUiFlags.ImmersiveSticky);
                 view.SystemUiVisibility = (StatusBarVisibility)visibility;
             }
         }

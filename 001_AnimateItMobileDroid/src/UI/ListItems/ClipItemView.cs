@@ -43,12 +43,20 @@ namespace AnimateItMobile.Droid.UI.ListItems
 					// previous clip's poster while the new one loads.
 					ClipPosterFrame.SetImageResource(Resource.Drawable.icon_noclipselected);
 
+					// Deactivation ends this lifetime, which disposes the loaded bitmap; the image
+					// view must not keep using it after that.
+					var refTeller = new LifetimeSource();
+					d(System.Reactive.Disposables.Disposable.Create(refTeller.EndLifetime));
+
 					LoadPosterFrameAsyncThen(cachedImage =>
 					{
-						// Deactivation ends this lifetime, which disposes the loaded bitmap; the
-						// image view must not keep using it after that.
-						var refTeller = new LifetimeSource();
-						d(System.Reactive.Disposables.Disposable.Create(refTeller.EndLifetime));
+						// A poster loaded after deactivation is dropped, so a recycled view never
+						// shows another clip's poster.
+						if (refTeller.Lifetime.IsDead)
+						{
+							cachedImage?.Dispose();
+							return;
+						}
 
 						// A null result means the clip has no poster stream, so the placeholder
 						// stays.

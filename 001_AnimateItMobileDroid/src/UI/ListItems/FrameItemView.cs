@@ -1,4 +1,5 @@
 using System;
+using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using Android.Graphics;
 using Android.Graphics.Drawables;
@@ -100,11 +101,15 @@ namespace AnimateItMobile.Droid.UI.ListItems
 					d(this.WhenAnyValue(x => x.ViewModel.FrameNumber)
 						.Subscribe(x => _frameNumber.Text = x.ToString()));
 
+					// The thumbnail goes in here, so it is released on deactivation along with the
+					// subscriptions, or at once if it is loaded after deactivation.
+					var thumb = new SerialDisposable();
+					d(thumb);
 					LoadThumbAsyncThen(cachedThumb =>
 						{
-							// The cached thumbnail is handed to the activation's disposables, so
-							// it is released on deactivation along with the subscriptions.
-							d(cachedThumb);
+							thumb.Disposable = cachedThumb;
+							if (thumb.IsDisposed)
+								return;
 							imageView.SetImageBitmap(cachedThumb.AndroidBmp);
 							// The view model's display transform becomes image scale factors so
 							// that a flipped or rotated frame is shown the same way here as

@@ -15,6 +15,9 @@ namespace Android.Views
 	[Flags]
 	public enum StatusBarVisibility { Visible = 0, Hidden = 1 }
 
+	[Flags]
+	public enum SystemUiFlags { HideNavigation = 2, Fullscreen = 4, ImmersiveSticky = 4096 }
+
 	public interface IViewParent : IJavaObject
 	{
 	}
