@@ -144,8 +144,8 @@ namespace AnimateItMobile.Core.DataLayer
 					// Stored paths use backslashes. They are converted here so the combined path
 					// resolves on platforms that use '/'.
 					strPath = strPath.Replace('\\', '/');
-					var thumbPath = Path.Combine(_storage.GetProjectDir(projectId), strPath);
-					return new FileStream(thumbPath, FileMode.Open, FileAccess.Read);
+					var framePath = Path.Combine(_storage.GetProjectDir(projectId), strPath);
+					return new FileStream(framePath, FileMode.Open, FileAccess.Read);
 				}
 			});
 		}
@@ -783,9 +783,9 @@ namespace AnimateItMobile.Core.DataLayer
 					var db = dbRef.Value;
 					var frameA = db.Get<Frame>(frameIdA);
 					var frameB = db.Get<Frame>(frameIdB);
-					var fa_order = frameA.frame_order;
+					var frameAOrder = frameA.frame_order;
 					frameA.frame_order = frameB.frame_order;
-					frameB.frame_order = fa_order;
+					frameB.frame_order = frameAOrder;
 					db.Update(frameA);
 					db.Update(frameB);
 				}
@@ -817,10 +817,10 @@ namespace AnimateItMobile.Core.DataLayer
 			return _ioDispatcher.Invoke(() => {
 				using (var db = _storage.Open(projectId)) {
 					var info = db.Value.Table<ProjectInfo>().First();
-					var retVal = info.next_frame_id;
+					var frameId = info.next_frame_id;
 					info.next_frame_id += 1;
 					db.Value.Update(info);
-					return retVal;
+					return frameId;
 				}
 			});
 		}

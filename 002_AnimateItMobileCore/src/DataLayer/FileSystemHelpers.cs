@@ -29,34 +29,34 @@ namespace AnimateItMobile.Core.DataLayer
             }
         }
 
-        public static string GetRawFolder(string projectsDir)
+        public static string GetRawFolder(string projectDir)
         {
-            return Path.Combine(projectsDir, DataConstants.FramesFolder, DataConstants.RawFolder);
+            return Path.Combine(projectDir, DataConstants.FramesFolder, DataConstants.RawFolder);
         }
 
-        public static string GetThumbFolder(string projectsDir)
+        public static string GetThumbFolder(string projectDir)
         {
-            return Path.Combine(projectsDir, DataConstants.FramesFolder, DataConstants.ThumbFolder);
+            return Path.Combine(projectDir, DataConstants.FramesFolder, DataConstants.ThumbFolder);
         }
 
-        public static string GetPreviewFolder(string projectsDir)
+        public static string GetPreviewFolder(string projectDir)
         {
-            return Path.Combine(projectsDir, DataConstants.FramesFolder, DataConstants.PreviewFolder);
+            return Path.Combine(projectDir, DataConstants.FramesFolder, DataConstants.PreviewFolder);
         }
 
-        public static string GetBackgroundsRawFolder(string projectsDir)
+        public static string GetBackgroundsRawFolder(string projectDir)
         {
-            return Path.Combine(projectsDir, DataConstants.BackgroundsFolder, DataConstants.RawFolder);
+            return Path.Combine(projectDir, DataConstants.BackgroundsFolder, DataConstants.RawFolder);
         }
 
-        public static string GetBackgroundsThumbFolder(string projectsDir)
+        public static string GetBackgroundsThumbFolder(string projectDir)
         {
-            return Path.Combine(projectsDir, DataConstants.BackgroundsFolder, DataConstants.ThumbFolder);
+            return Path.Combine(projectDir, DataConstants.BackgroundsFolder, DataConstants.ThumbFolder);
         }
 
-        public static string GetBackgroundsPreviewFolder(string projectsDir)
+        public static string GetBackgroundsPreviewFolder(string projectDir)
         {
-            return Path.Combine(projectsDir, DataConstants.BackgroundsFolder, DataConstants.PreviewFolder);
+            return Path.Combine(projectDir, DataConstants.BackgroundsFolder, DataConstants.PreviewFolder);
         }
 
         /// <summary>

@@ -32,8 +32,8 @@ namespace AnimateItMobile.Core.DefaultImages
         {
             var idx = -(id) - 1;
             var assembly = System.Reflection.Assembly.GetExecutingAssembly();
-            var resource_name = ResourceNames[idx];
-            return assembly.GetManifestResourceStream(resource_name);
+            var resourceName = ResourceNames[idx];
+            return assembly.GetManifestResourceStream(resourceName);
         }
 
         /// <summary>

@@ -79,9 +79,9 @@ namespace AnimateItMobile.Core.ViewModel {
       get {
         // For example, index 6 gives 10 and the text "Time lapse: 10s". An index outside the table
         // throws.
-        int caps = TimelapseStops[TimelapseDelayIndex];
-        bool isOff = caps == 0;
-        return string.Format("Time lapse: {0}", isOff ? "off" : caps + "s");
+        int delaySeconds = TimelapseStops[TimelapseDelayIndex];
+        bool isOff = delaySeconds == 0;
+        return string.Format("Time lapse: {0}", isOff ? "off" : delaySeconds + "s");
       }
     }
 

@@ -250,9 +250,9 @@ namespace AnimateItMobile.Core.ViewModel {
       for (int i = 0; i < indices.Length; i++) {
         int insertIndex = firstInsertIndex + i;
 
-        int dupFrame = _dataLayer.CopyFrame(_projectId, frms[i].FrameId);
-        _dataLayer.MoveFrame(_projectId, dupFrame, insertIndex);
-        _frames.Insert(insertIndex, new FrameViewModel(_dataLayer, _projectId, dupFrame, _timelineSelection));
+        int duplicateFrameId = _dataLayer.CopyFrame(_projectId, frms[i].FrameId);
+        _dataLayer.MoveFrame(_projectId, duplicateFrameId, insertIndex);
+        _frames.Insert(insertIndex, new FrameViewModel(_dataLayer, _projectId, duplicateFrameId, _timelineSelection));
       }
 
       _timelineSelection.SetSelectionTo(firstInsertIndex);

@@ -27,7 +27,7 @@ namespace AnimateItMobile.Core.ViewModel
         public IObservable<System.Reactive.Unit> ReachedEnd { get { return _reachedEnd; } }
 
         private readonly Stopwatch _elapsedTime;
-        private readonly IDisposable _pollTimerSubsription;
+        private readonly IDisposable _pollTimerSubscription;
 
         private int _currentFrameIndex;
         private bool isDisposed;
@@ -50,7 +50,7 @@ namespace AnimateItMobile.Core.ViewModel
             {
                 _elapsedTime.Start();
 
-                _pollTimerSubsription = Observable
+                _pollTimerSubscription = Observable
                     .Timer(TimeSpan.Zero, PollInterval)
                     .ObserveOn(SynchronizationContext.Current)
                     .Subscribe(PollTimerTick);
@@ -63,7 +63,7 @@ namespace AnimateItMobile.Core.ViewModel
             // emitting into completed subjects.
             isDisposed = true;
             _elapsedTime.Stop();
-            _pollTimerSubsription?.Dispose();
+            _pollTimerSubscription?.Dispose();
 
             _reachedEnd.OnCompleted();
             _currentFrame.OnCompleted();

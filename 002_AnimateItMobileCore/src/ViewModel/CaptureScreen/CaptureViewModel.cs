@@ -174,8 +174,8 @@ namespace AnimateItMobile.Core.ViewModel.CaptureScreen
             ProjectAspect = _dataLayer.GetProjectAspectRatio(_projectId);
             // Captured here in the constructor so that aspect changes raised on other threads are
             // applied on the constructing thread.
-            var sc = System.Threading.SynchronizationContext.Current;
-            _dataLayer.ProjectAspectChanged.ObserveOn(sc).Subscribe(_ =>
+            var callbackContext = SynchronizationContext.Current;
+            _dataLayer.ProjectAspectChanged.ObserveOn(callbackContext).Subscribe(_ =>
             {
                 ProjectAspect = _dataLayer.GetProjectAspectRatio(_projectId);
             });

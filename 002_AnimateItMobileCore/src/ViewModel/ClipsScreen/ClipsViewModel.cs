@@ -38,10 +38,10 @@ namespace AnimateItMobile.Core.ViewModel.ClipsScreen
         {
             get
             {
-                AudioCue project_audio = _dataLayer.GetProjectAudioCue(_projectId);
-                if (project_audio == null)
+                AudioCue projectAudio = _dataLayer.GetProjectAudioCue(_projectId);
+                if (projectAudio == null)
                     return "";
-                string name = DefaultSoundFiles.ResolveDisplayName(_dataLayer, _projectId, project_audio.clipId);
+                string name = DefaultSoundFiles.ResolveDisplayName(_dataLayer, _projectId, projectAudio.clipId);
                 return String.Format("Background audio: {0}", name);
             }
         }
@@ -125,8 +125,8 @@ namespace AnimateItMobile.Core.ViewModel.ClipsScreen
         /// </summary>
         private void NewClipImpl()
         {
-            var newClip = _dataLayer.CreateClip(_projectId);
-            OpenClip.Execute(newClip);
+            var newClipId = _dataLayer.CreateClip(_projectId);
+            OpenClip.Execute(newClipId);
         }
 
         private ClipItemViewModel CreateClipViewModel(int clipId)
