@@ -212,7 +212,7 @@ namespace AnimateItMobile.Core.DataLayer
 			return _ioDispatcher.Invoke(() => {
 				var projDir = _storage.GetProjectDir(projectId);
 				var name = GetProjectInfo(projectId).name;
-				var timestamp = File.GetLastWriteTime(Path.Combine(projDir, "project.sqlite"));
+				var timestamp = File.GetLastWriteTime(Path.Combine(projDir, DataConstants.DBFile));
 				return new ProjectDetails(name, timestamp);
 			});
 		}
@@ -371,9 +371,8 @@ namespace AnimateItMobile.Core.DataLayer
 		public void AppendFrameToClip(Guid projectId, int frameId, int clipId)
 		{
 			_ioDispatcher.Invoke(() => {
-				var order = 0;
 				using (var db = _storage.Open(projectId)) {
-					order = NextFrameOrder(db.Value, clipId);
+					var order = NextFrameOrder(db.Value, clipId);
 					var frame = db.Value.Get<Frame>(frameId);
 					frame.frame_order = order;
 					frame.clip_id = clipId;
@@ -556,7 +555,7 @@ namespace AnimateItMobile.Core.DataLayer
 			return _ioDispatcher.Invoke(() => {
 				if (!extension.StartsWith("."))
 					extension = "." + extension;
-				var audioDir = Path.Combine(_storage.GetProjectDir(projectId), "audio");
+				var audioDir = Path.Combine(_storage.GetProjectDir(projectId), DataConstants.AudioFolder);
 				FileSystemHelpers.EnsureDirExists(audioDir);
 				var strPath = namePrefix + Guid.NewGuid().ToString() + extension;
 				var path = Path.Combine(audioDir, strPath);

@@ -36,8 +36,7 @@ namespace AnimateItMobile.Core.DataLayer
             // releases it. GetProjectDir throws for unknown ids.
             _connectionPool = new RefcountedObjectPool<Guid, SQLiteConnection>(key =>
             {
-                var conn = new SQLiteConnection(Path.Combine(GetProjectDir(key), DataConstants.DBFile), SQLiteOpenFlags.ReadWrite, false);
-                return conn;
+                return new SQLiteConnection(Path.Combine(GetProjectDir(key), DataConstants.DBFile), SQLiteOpenFlags.ReadWrite, false);
             });
 
             _projectsDir = projectsDir;

@@ -88,13 +88,13 @@ namespace AnimateItMobile.Core.ViewModel
         private static float PercentToFrameRate(int percent)
         {
             // Percent 50 gives round(0.5 * 29 + 1) = round(15.5) = 16 fps.
-            return (float) Math.Round((percent/100f*(MaxFrameRate - 1)) + MinFrameRate);
+            return (float) Math.Round((percent/100f*(MaxFrameRate - MinFrameRate)) + MinFrameRate);
         }
 
         private static int FrameRateToPercent(float rate)
         {
             // Inverse mapping clamped to 0 to 100; 16 fps gives (15 / 29) * 100, truncated to 51.
-            return (int) Math.Min(Math.Max((((rate - 1f)/29f)*100f), 0), 100f);
+            return (int) Math.Min(Math.Max((((rate - MinFrameRate)/(MaxFrameRate - MinFrameRate))*100f), 0), 100f);
         }
 
         private TimeSpan ProjectDurationDisplay()
@@ -114,9 +114,9 @@ namespace AnimateItMobile.Core.ViewModel
             switch(aspect)
             {
                 case ProjectAspectRatio.Standard:
-                    return new SizeInt(4, 3);
+                    return DataHelpers.AspectStandard;
                 case ProjectAspectRatio.Wide:
-                    return new SizeInt(16, 9);
+                    return DataHelpers.AspectWide;
                 default:
                     throw new ApplicationException("Unknown aspect ratio value " + aspect);
             }
