@@ -129,11 +129,11 @@ namespace AnimateItMobile.Droid.FrameRenderer
         /// <param name="time">The time stamp.</param>
         public void SetPresentationTime(TimeSpan time)
         {
-            int ticksPerSec = 1000000;
+            int nanosecondsPerMillisecond = 1000000;
 
             // Converts 100 ns ticks to nanoseconds, which works out to ticks * 100. For example, 1
             // s is 10,000,000 ticks, giving 1,000,000,000 ns.
-            long timestamp = time.Ticks * ticksPerSec / TimeSpan.TicksPerMillisecond;
+            long timestamp = time.Ticks * nanosecondsPerMillisecond / TimeSpan.TicksPerMillisecond;
 
             EGLExt.EglPresentationTimeANDROID(mEGLDisplay, mEGLSurface, timestamp);
 		}

@@ -29,7 +29,7 @@ namespace AnimateItMobile.Droid.FrameRenderer
             // the shaders already created are only freed by their finalizers.
             _vertexShader = LoadShader(GLES20.GlVertexShader, vsCode);
             _fragmentShader = LoadShader(GLES20.GlFragmentShader, fsCode);
-            _program = ConstructProgram((int)_vertexShader, (int)_fragmentShader);
+            _program = ConstructProgram(_vertexShader, _fragmentShader);
         }
 
         /// <summary>

@@ -13,13 +13,13 @@ namespace AnimateItMobile.Droid.FrameRenderer
         public static int CreateTextureFromBitmap(Bitmap bitmap)
         {
             const int Target = GLES20.GlTexture2d;
-            int g_texture = TextureHelpers.CreateTexture(Target);
+            int textureId = TextureHelpers.CreateTexture(Target);
 
             // Uploads to whichever texture is bound on Target. This relies on CreateTexture
             // leaving the new texture bound.
             GLUtils.TexImage2D(Target, 0, bitmap, 0);
 
-            return g_texture;
+            return textureId;
         }
 
         public static void DeleteTexture(int textureId)

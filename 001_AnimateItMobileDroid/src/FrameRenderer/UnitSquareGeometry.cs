@@ -42,9 +42,9 @@ namespace AnimateItMobile.Droid.FrameRenderer
         /// </summary>
         static readonly float[] squareVertices = new float[] {    // in counterclockwise order:
         -1.0f,  1.0f, //top left
-        -1.0f*1, -1.0f, // bottom left
+        -1.0f, -1.0f, // bottom left
         1.0f, -1.0f, // bottom right
-        1.0f*1,  1.0f, // top right
+        1.0f,  1.0f, // top right
     };
         /// <summary>
         /// 2 floats x 4 bytes = 8 bytes from one vertex to the next.

@@ -27,7 +27,7 @@ namespace AnimateItMobile.Droid.FrameRenderer.GreenScreen
 
         private readonly ShaderProgram _program;
         private int _positionHandle;
-        private int _colorHandle;
+        private int _samplerHandle;
         private int _textureCoordHandle;
         private int _modelViewHandle;
         private int _keyColorHandle;
@@ -49,7 +49,7 @@ namespace AnimateItMobile.Droid.FrameRenderer.GreenScreen
             _positionHandle = _program.AttribLocation("position");
             _textureCoordHandle = _program.AttribLocation("inputTextureCoordinate");
 
-            _colorHandle = _program.UniformLocation("s_texture");
+            _samplerHandle = _program.UniformLocation("s_texture");
             _modelViewHandle = _program.UniformLocation("modelView");
             _keyColorHandle = _program.UniformLocation("keyColorRgb");
             // Both limits go to the shader as floats through the casts in Draw.

@@ -176,11 +176,11 @@ namespace AnimateItMobile.Droid.FrameRenderer.OpenGLRendering
         /// </summary>
         private static Tuple<float, float> ScaleForImage(SizeInt imageSize, SizeInt viewportSize)
         {
-            Tuple<int, int> screenAspect = RatioMath.ScaleToFill(viewportSize.Width, viewportSize.Height, imageSize.Width, imageSize.Height);
+            Tuple<int, int> scaledImageSize = RatioMath.ScaleToFill(viewportSize.Width, viewportSize.Height, imageSize.Width, imageSize.Height);
 
-            float ssx = ((float)screenAspect.Item1) / viewportSize.Width;
-            float ssy = ((float)screenAspect.Item2) / viewportSize.Height;
-            return Tuple.Create(ssx, ssy);
+            float scaleX = ((float)scaledImageSize.Item1) / viewportSize.Width;
+            float scaleY = ((float)scaledImageSize.Item2) / viewportSize.Height;
+            return Tuple.Create(scaleX, scaleY);
         }
 
         private void RenderCameraLayer(FrameCameraLayer layer, bool extraFlip, SizeInt viewportSize)

@@ -24,7 +24,7 @@ namespace AnimateItMobile.Droid.FrameRenderer.Shaders
 
         private readonly ShaderProgram _program;
         private int _positionHandle;
-        private int _colorHandle;
+        private int _samplerHandle;
         private int _textureCoordHandle;
         private int _alphaHandle;
         private int _modelViewHandle;
@@ -48,7 +48,7 @@ namespace AnimateItMobile.Droid.FrameRenderer.Shaders
 
             // The sampler uniform is never set, so it stays at its default of unit 0. That is why
             // Draw binds to GlTexture0.
-            _colorHandle = _program.UniformLocation("s_texture");
+            _samplerHandle = _program.UniformLocation("s_texture");
             _alphaHandle = _program.UniformLocation("alpha");
             _modelViewHandle = _program.UniformLocation("modelView");
         }
