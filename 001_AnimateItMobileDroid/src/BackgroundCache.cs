@@ -69,7 +69,7 @@ namespace AnimateItMobile.Droid
                     {
                         // For default images, it is easier to just load the image
                         // at an appropriate scale rather than deal with the mirror
-                        var height = scale == BackgroundImageScale.Preview ? 360 : 81;
+                        var height = scale == BackgroundImageScale.Preview ? DataConstants.PreviewHeight : DataConstants.ThumbnailHeight;
                         // Width follows a 16:9 frame, e.g. height 360 gives 640 and height 81
                         // gives 144.
                         var width = height * 16 / 9;
@@ -92,7 +92,7 @@ namespace AnimateItMobile.Droid
             // The first pass reads only the bounds; the stream goes back to where it was so the
             // second pass decodes the full image, which needs a seekable stream.
             var position = stream.Position;
-            var throwAway = BitmapFactory.DecodeStream(stream, null, options);
+            BitmapFactory.DecodeStream(stream, null, options);
             stream.Position = position;
 
             var sampleSize = CalculateInSampleSize(options, reqWidth, reqHeight);

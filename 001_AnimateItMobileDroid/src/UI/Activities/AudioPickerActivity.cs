@@ -169,10 +169,10 @@ namespace AnimateItMobile.Droid.UI.Activities
         {
             // The action is also given in SetAction below; either alone would select the system
             // content picker.
-            var intent = new Intent("android.intent.action.GET_CONTENT");
+            var intent = new Intent(Intent.ActionGetContent);
             intent.AddFlags(ActivityFlags.GrantReadUriPermission);
             intent.SetType("audio/*");
-            intent.SetAction("android.intent.action.GET_CONTENT");
+            intent.SetAction(Intent.ActionGetContent);
 
             var response = await StartActivityForResultAsync(Intent.CreateChooser(intent, "Import audio clip"), ImportAudioIntent);
 

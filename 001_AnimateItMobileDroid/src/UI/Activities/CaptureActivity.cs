@@ -114,23 +114,23 @@ namespace AnimateItMobile.Droid.UI.Activities
 
 			this.WireUpControls();
 
-			var dp = Resources.DisplayMetrics.Density;
+			var density = Resources.DisplayMetrics.Density;
 			// The action bar height is converted from pixels to dp, because MaxHeightDP below
 			// expects dp. For example, 112 px at a density of 2.0 gives 56 dp.
-			int actionBarHeightDP = ((int)(Resources.GetDimensionPixelSize(Resource.Dimension.ActionBarHeight) / dp));
+			int actionBarHeightDP = ((int)(Resources.GetDimensionPixelSize(Resource.Dimension.ActionBarHeight) / density));
 
-			int lhsH=3;
-			int lhsW=3;
+			int lhsHeightMultiplier=3;
+			int rhsHeightMultiplier=3;
 
 			// Each side frame has a 1:3 width-to-height ratio and is capped at three action-bar
 			// heights. With a 56 dp bar, that cap is 168 dp.
 			RhsRatioFrame.AspectWidth=1;
-			RhsRatioFrame.AspectHeight=lhsW;
-			RhsRatioFrame.MaxHeightDP = lhsW * actionBarHeightDP;
+			RhsRatioFrame.AspectHeight=rhsHeightMultiplier;
+			RhsRatioFrame.MaxHeightDP = rhsHeightMultiplier * actionBarHeightDP;
 
 			LhsRatioFrame.AspectWidth=1;
-			LhsRatioFrame.AspectHeight=lhsH;
-			LhsRatioFrame.MaxHeightDP = lhsH * actionBarHeightDP;
+			LhsRatioFrame.AspectHeight=lhsHeightMultiplier;
+			LhsRatioFrame.MaxHeightDP = lhsHeightMultiplier * actionBarHeightDP;
 
 			// Hook up the observables to the ui...
 
@@ -313,8 +313,7 @@ namespace AnimateItMobile.Droid.UI.Activities
 
 		private void AlignHelp()
 		{
-			// The number shown here is hard-coded and is not read from the playback settings.
-			HelpShortPlay.Text = string.Format("Play only last {0} frames", 6);
+			HelpShortPlay.Text = string.Format("Play only last {0} frames", PlaybackViewModel.ShortPlayLength);
 
 			HelpOverlayHelper.AlignTextToLeft(CaptureHelpButton, HelpShowHelp);
 			HelpOverlayHelper.AlignTextBelowRightAlign(CaptureSourceButton, HelpCaptureSourceSettings);
@@ -360,8 +359,8 @@ namespace AnimateItMobile.Droid.UI.Activities
 	}
 
 	/// <summary>
-	/// Opens the system chooser for any image type and waits for the result; request code 3 is
-	/// passed to StartActivityForResultAsync. Cancelling or returning no data leaves the
+	/// Opens the system chooser for any image type and waits for the result; request code
+	/// IntentId.ImportBackground is passed to StartActivityForResultAsync. Cancelling or returning no data leaves the
 	/// backgrounds unchanged.
 	/// </summary>
 	async void ImportBackground()
@@ -370,7 +369,7 @@ namespace AnimateItMobile.Droid.UI.Activities
 		intent.SetType("image/*");
 		intent.SetAction(Intent.ActionGetContent);
 
-		var result = await this.StartActivityForResultAsync(Intent.CreateChooser(intent, "Import background"), 3);
+		var result = await this.StartActivityForResultAsync(Intent.CreateChooser(intent, "Import background"), IntentId.ImportBackground);
 		if (result.Item1 == Result.Ok && null != result.Item2)
 		{
 			var fileUrl = result.Item2.Data;
@@ -388,8 +387,8 @@ namespace AnimateItMobile.Droid.UI.Activities
 				// Convert to JPEG
 				var jpegData = ImageHelpers.ImageAsJpeg(bitmap);
 				var srcSize = new SizeInt(bitmap.Width, bitmap.Height);
-				var previewData = ImageHelpers.RescaleEncodeA(bitmap, ImageHelpers.GetPreviewSize(srcSize));
-				var thumbData = ImageHelpers.RescaleEncodeB(bitmap, ImageHelpers.GetThumbSize(srcSize));
+				var previewData = ImageHelpers.RescaleEncode(bitmap, ImageHelpers.GetPreviewSize(srcSize));
+				var thumbData = ImageHelpers.RescaleEncode(bitmap, ImageHelpers.GetThumbSize(srcSize));
 
 				// Recycled only after the JPEG, preview and thumbnail encodings are done, because
 				// all three read from this bitmap. The decoder returns null for data it cannot
@@ -431,8 +430,8 @@ namespace AnimateItMobile.Droid.UI.Activities
 	
 		// get preview frame
 		var sourceSize = new SizeInt(bitmap.Width, bitmap.Height);
-		byte[] previewData = ImageHelpers.RescaleEncodeC(bitmap, ImageHelpers.GetPreviewSize(sourceSize));
-		byte[] thumbData = ImageHelpers.RescaleEncodeD(bitmap, ImageHelpers.GetThumbSize(sourceSize));
+		byte[] previewData = ImageHelpers.RescaleEncode(bitmap, ImageHelpers.GetPreviewSize(sourceSize));
+		byte[] thumbData = ImageHelpers.RescaleEncode(bitmap, ImageHelpers.GetThumbSize(sourceSize));
 
 		// Stores the full JPEG together with the preview and thumbnail derived from it, and passes
 		// the bitmap back to the view model. The bitmap is recycled afterwards, so nothing may use

@@ -70,7 +70,7 @@ namespace AnimateItMobile.Droid.UI.Activities
 
         const int ClipsListRequestId = 0;
         private const int AudioPickerRequestId = 1;
-        private const int ImportBackgroundRequestCode = 3;
+        private const int ImportBackgroundRequestCode = IntentId.ImportBackground;
 
         private DataAccessLayer _dataLayer;
         private CommandLayer _commandLayer;
@@ -126,18 +126,17 @@ namespace AnimateItMobile.Droid.UI.Activities
             // The frames strip height is turned back into dp so it can serve as the unit for the
             // preview frames' maximum heights below.
             var referencePreviewHeight = (int)(Resources.GetDimensionPixelSize(Resource.Dimension.clip_editor_frames_height) / density);
-            var lhsFramePadding = 3;
-            var rhsFramePadding = 2;
-            // Despite the names, the "padding" values act as height multipliers. The right frame
-            // gets a 1:2 aspect and a cap of twice the strip height, the left frame 1:3 and three
-            // times. For example, a 60dp strip caps them at 120dp and 180dp.
+            var lhsHeightMultiplier = 3;
+            var rhsHeightMultiplier = 2;
+            // The right frame gets a 1:2 aspect and a cap of twice the strip height, the left frame
+            // 1:3 and three times. For example, a 60dp strip caps them at 120dp and 180dp.
             RhsRatioFrame.AspectWidth = 1;
-            RhsRatioFrame.AspectHeight = rhsFramePadding;
-            RhsRatioFrame.MaxHeightDP = rhsFramePadding * referencePreviewHeight;
+            RhsRatioFrame.AspectHeight = rhsHeightMultiplier;
+            RhsRatioFrame.MaxHeightDP = rhsHeightMultiplier * referencePreviewHeight;
 
             LhsRatioFrame.AspectWidth = 1;
-            LhsRatioFrame.AspectHeight = lhsFramePadding;
-            LhsRatioFrame.MaxHeightDP = lhsFramePadding * referencePreviewHeight;
+            LhsRatioFrame.AspectHeight = lhsHeightMultiplier;
+            LhsRatioFrame.MaxHeightDP = lhsHeightMultiplier * referencePreviewHeight;
 
             this.OneWayBind(ViewModel, vm => vm.AddFramesMessageVisible, v => v.AddFramesText.Visibility, x => x ? ViewStates.Visible : ViewStates.Gone);
 
@@ -252,18 +251,18 @@ namespace AnimateItMobile.Droid.UI.Activities
                 // without a selection.
                 if (!ViewModel.SelectedFrames.Any())
                 {
-                    Snackbar.Make(LiveFeedArea, @"No frames", -1).Show();
+                    Snackbar.Make(LiveFeedArea, @"No frames", Snackbar.LengthShort).Show();
                     return;
                 }
 
-                var popupAnchor = new ChromaKeyPopupView(this, ViewModel.ChromaKeyViewModel, _bgCache);
-                PopupAlignment.ShowPopupRight(WindowManager, ChromaKeyButton, popupAnchor);
+                var popup = new ChromaKeyPopupView(this, ViewModel.ChromaKeyViewModel, _bgCache);
+                PopupAlignment.ShowPopupRight(WindowManager, ChromaKeyButton, popup);
             };
 
             TimelineButton.Click += (s, ev) =>
             {
-                var popupAnchor = new FrameActionsPopupView(this, ViewModel);
-                PopupAlignment.ShowPopupRight(WindowManager, TimelineButton, popupAnchor);
+                var popup = new FrameActionsPopupView(this, ViewModel);
+                PopupAlignment.ShowPopupRight(WindowManager, TimelineButton, popup);
 
             };
 

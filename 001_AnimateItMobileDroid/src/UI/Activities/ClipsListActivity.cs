@@ -100,7 +100,7 @@ namespace AnimateItMobile.Droid.UI.Activities
 				x => x.ProjectAudioText.Text
 			);
 
-			ProjectAudioRemove.Click += (s, e2) => ClearBackgroundMusicImpl ();
+			ProjectAudioRemove.Click += (s, e) => ClearBackgroundMusicImpl ();
 
 			this.OneWayBind (ViewModel, x => x.HasProjectAudio, 
 				x => x.ProjectAudioPanel.Visibility,
@@ -162,9 +162,9 @@ namespace AnimateItMobile.Droid.UI.Activities
 		void DeleteImpl(int index) {
 			var undo = ViewModel.DeleteClip (index);
 
-			// -2 is Snackbar's indefinite length, so the undo action stays until dismissed or
+			// The snackbar's length is indefinite, so the undo action stays until dismissed or
 			// replaced.
-			Android.Support.Design.Widget.Snackbar.Make(ClipsListView, "Clip deleted", -2)
+			Android.Support.Design.Widget.Snackbar.Make(ClipsListView, "Clip deleted", Android.Support.Design.Widget.Snackbar.LengthIndefinite)
 						.SetAction("undo", (view) => undo())
 						.Show();
 		}

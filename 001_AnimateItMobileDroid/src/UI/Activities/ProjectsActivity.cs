@@ -103,7 +103,7 @@ namespace AnimateItMobile.Droid.UI.Activities {
                         this.SendLog();
                         break;
                     case Resource.Id.AboutClipabookItem:
-                        AboutPopupView aboutView = new AboutPopupView(this);
+                        new AboutPopupView(this);
                         break;
 
                 }
@@ -195,7 +195,7 @@ namespace AnimateItMobile.Droid.UI.Activities {
             string log = this.ReadLog();
             Java.IO.File file = this.MakeTempFile(log);
 
-            Intent sendIntent = new Intent("android.intent.action.SEND");
+            Intent sendIntent = new Intent(Intent.ActionSend);
             sendIntent.SetType("message/rfc822");
             sendIntent.PutExtra(Intent.ExtraSubject, "Log from Animate It");
             sendIntent.PutExtra(Intent.ExtraText, "Log file attached");
@@ -215,7 +215,7 @@ namespace AnimateItMobile.Droid.UI.Activities {
             var log = this.ReadLog();
             this.MakeTempFile(log);
 
-            Intent sendIntent = new Intent("android.intent.action.SEND");
+            Intent sendIntent = new Intent(Intent.ActionSend);
             sendIntent.SetType("message/rfc822");
             sendIntent.PutExtra(Intent.ExtraEmail, new string[] {"support@vendor.example"});
             sendIntent.PutExtra(Intent.ExtraSubject, "Problem with Animate It");

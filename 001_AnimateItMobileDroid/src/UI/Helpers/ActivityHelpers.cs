@@ -30,7 +30,7 @@ namespace AnimateItMobile.Droid.UI.Helpers
         {
             // API 19 is KitKat, which brought sticky immersive mode: the system bars stay hidden
             // until swiped in, and hide again after a while.
-            if ((int)Build.VERSION.SdkInt >= 19)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.Kitkat)
             {
                 var visibility = (int)view.SystemUiVisibility
                     | (int)(SystemUiFlags.HideNavigation | SystemUiFlags.Fullscreen | SystemUiFlags.ImmersiveSticky);

@@ -1,5 +1,6 @@
 using System.IO;
 using Android.Graphics;
+using AnimateItMobile.Core.DataLayer;
 using AnimateItMobile.Core.Util;
 
 namespace AnimateItMobile.Droid.UI.Helpers
@@ -12,7 +13,7 @@ namespace AnimateItMobile.Droid.UI.Helpers
 		/// </summary>
 		public static SizeInt GetPreviewSize(SizeInt rawRatio)
 		{
-			return new SizeInt(rawRatio.Width * 360 / rawRatio.Height, 360);
+			return new SizeInt(rawRatio.Width * DataConstants.PreviewHeight / rawRatio.Height, DataConstants.PreviewHeight);
 		}
 
 		/// <summary>
@@ -20,27 +21,7 @@ namespace AnimateItMobile.Droid.UI.Helpers
 		/// </summary>
 		public static SizeInt GetThumbSize(SizeInt rawRatio)
 		{
-			return new SizeInt(rawRatio.Width * 81 / rawRatio.Height, 81);
-		}
-
-		public static byte[] RescaleEncodeA(Bitmap src, SizeInt size)
-		{
-			return RescaleEncode(src, size);
-		}
-
-		public static byte[] RescaleEncodeB(Bitmap src, SizeInt size)
-		{
-			return RescaleEncode(src, size);
-		}
-
-		public static byte[] RescaleEncodeC(Bitmap src, SizeInt size)
-		{
-			return RescaleEncode(src, size);
-		}
-
-		public static byte[] RescaleEncodeD(Bitmap src, SizeInt size)
-		{
-			return RescaleEncode(src, size);
+			return new SizeInt(rawRatio.Width * DataConstants.ThumbnailHeight / rawRatio.Height, DataConstants.ThumbnailHeight);
 		}
 
 		public static byte[] RescaleEncode(Bitmap src, SizeInt size)
