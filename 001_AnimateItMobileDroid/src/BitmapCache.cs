@@ -94,11 +94,11 @@ namespace AnimateItMobile.Droid
                 var options = new BitmapFactory.Options();
                 options.InJustDecodeBounds = true;
                 var position = stream.Position;
-                var throwAway = BitmapFactory.DecodeStream(stream, null, options);
+                BitmapFactory.DecodeStream(stream, null, options);
                 stream.Position = position;
 
-                var retVal = FindMatch(options);
-                if (retVal == null)
+                var reusable = FindMatch(options);
+                if (reusable == null)
                 {
                     options.InJustDecodeBounds = false;
                     options.InMutable = true;
@@ -111,11 +111,11 @@ namespace AnimateItMobile.Droid
                 options.InJustDecodeBounds = false;
                 options.InMutable = true;
                 options.InSampleSize = 1;
-                options.InBitmap = retVal;
+                options.InBitmap = reusable;
 
                 BitmapFactory.DecodeStream(stream, null, options);
 
-                var existingAlloc = new CachedBitmap(retVal, this.Free);
+                var existingAlloc = new CachedBitmap(reusable, this.Free);
                 allocatedBitmaps.Add(existingAlloc);
                 return existingAlloc;
             }

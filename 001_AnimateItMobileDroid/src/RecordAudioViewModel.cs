@@ -23,7 +23,7 @@ namespace AnimateItMobile.Droid
     public class RecordAudioViewModel : ReactiveObject, IPlaybackViewModel, IDisposable
     {
         private LifetimeSource recordingLifetimeSource = new LifetimeSource();
-        private LifetimeSource playbackLifeteimeSource = new LifetimeSource();
+        private LifetimeSource playbackLifetimeSource = new LifetimeSource();
         private Subject<Unit> finished = new Subject<Unit>();
 
         private readonly DataAccessLayer dataLayer;
@@ -237,7 +237,7 @@ namespace AnimateItMobile.Droid
             StartVideoPlayback();
             // The completion callback resets the frame and state; it is also the route by which a
             // stop via the lifetime returns to Stopped.
-            AndroidAudioPlayer.PlayStream(wavStream, playbackLifeteimeSource.Lifetime, () =>
+            AndroidAudioPlayer.PlayStream(wavStream, playbackLifetimeSource.Lifetime, () =>
             {
                 StopVideoPlayback();
                 RecordingState = AudioRecordingState.Stopped;
@@ -254,8 +254,8 @@ namespace AnimateItMobile.Droid
             recordingLifetimeSource.EndLifetime();
             recordingLifetimeSource = new LifetimeSource();
 
-            playbackLifeteimeSource.EndLifetime();
-            playbackLifeteimeSource = new LifetimeSource();
+            playbackLifetimeSource.EndLifetime();
+            playbackLifetimeSource = new LifetimeSource();
 
             RecordingState = AudioRecordingState.Stopped;
         }

@@ -49,8 +49,8 @@ namespace AnimateItCore
             options.InJustDecodeBounds = true;
             BitmapFactory.DecodeFile(filename, options);
 
-            var retVal = FindMatch(options);
-            if (retVal == null)
+            var reusable = FindMatch(options);
+            if (reusable == null)
             {
                 // InMutable is required so this bitmap can later be decoded into through InBitmap.
                 options.InJustDecodeBounds = false;
@@ -62,11 +62,11 @@ namespace AnimateItCore
             options.InJustDecodeBounds = false;
             options.InMutable = true;
             options.InSampleSize = 1;
-            options.InBitmap = retVal;
+            options.InBitmap = reusable;
 
             BitmapFactory.DecodeFile(filename, options);
 
-            return new CachedBitmap(retVal, this.Free);
+            return new CachedBitmap(reusable, this.Free);
         }
 
         private Bitmap FindMatch(BitmapFactory.Options options)

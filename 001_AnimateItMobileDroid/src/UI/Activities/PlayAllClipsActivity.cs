@@ -48,10 +48,10 @@ namespace AnimateItMobile.Droid.UI.Activities
 
 			// The GL view is created in code and added to the layout's area rather than declared
 			// in the layout.
-			var myGL = new GLES2SurfaceView (this);
-			PlayAllClipsVideoArea.AddView (myGL);
+			var playbackSurface = new GLES2SurfaceView (this);
+			PlayAllClipsVideoArea.AddView (playbackSurface);
 			
-			_dCreate.Add(new PlaybackGLViewController(myGL, ViewModel, _bgCache));
+			_dCreate.Add(new PlaybackGLViewController(playbackSurface, ViewModel, _bgCache));
 
 			// The screen closes itself once the whole sequence has played.
 			_dCreate.Add(ViewModel.Finished.Subscribe(_ => {

@@ -73,14 +73,14 @@ namespace AnimateItMobile.Droid.UI.GLViewControllers
 			}
 
 			// The camera layer goes last so it is composited over the onion skin at its opacity.
-			var backgroundImage2 = GetBackgroundImage (_viewModel.CaptureChromaKey.BackgroundImage);
+			var cameraBackgroundImage = GetBackgroundImage (_viewModel.CaptureChromaKey.BackgroundImage);
 			layers.Add (new FrameCameraLayer {
 				Opacity = opacity,
 				TextureId = cameraTextureId,
 				TextureSize = cameraTextureSize,
 				ChromaConfig = _viewModel.CaptureChromaKey.ChromaConfig,
 				DisplayTransform = _viewModel.CameraSettings.CaptureOrientation,
-				BackgroundImage = backgroundImage2
+				BackgroundImage = cameraBackgroundImage
 			});
 
 			return new FrameDescriptor (layers.ToArray ());

@@ -16,11 +16,11 @@ namespace AnimateItMobile.Droid.UI.ListItems
 	{
 		public TextView AudioClipName {get;private set;}
 		public ImageButton AudioClipPlay { get; private set; }
-		CompositeDisposable _d;
+		CompositeDisposable _disposables;
 
 		public AudioItemViewHolder(View view, AudioClipViewModel viewModel)
 		{
-			_d = new CompositeDisposable ();
+			_disposables = new CompositeDisposable ();
 			AudioClipName = view.FindViewById<TextView> (Resource.Id.audio_name);
 			AudioClipPlay = view.FindViewById<ImageButton> (Resource.Id.audio_play);
 			// The play button is kept from taking focus so that the row itself can still be
@@ -29,17 +29,17 @@ namespace AnimateItMobile.Droid.UI.ListItems
 			AudioClipPlay.FocusableInTouchMode = false;
 			AudioClipPlay.Clickable = true;
 			AudioClipName.Text = viewModel.Name;
-			_d.Add (AudioClipPlay
+			_disposables.Add (AudioClipPlay
 				.ClickObservable ()
 				.Subscribe (_ => viewModel.PlayClip.Execute (null)));
 			// The icon follows IsPlaying, so it switches to stop while the clip plays and back to
 			// play when it ends.
-			_d.Add (viewModel.WhenAnyValue (vm => vm.IsPlaying).Subscribe (isPlaying => AudioClipPlay.SetImageResource (isPlaying ? Resource.Drawable.media_stop : Resource.Drawable.media_play)));
+			_disposables.Add (viewModel.WhenAnyValue (vm => vm.IsPlaying).Subscribe (isPlaying => AudioClipPlay.SetImageResource (isPlaying ? Resource.Drawable.media_stop : Resource.Drawable.media_play)));
 		}
 
 		public void Dispose ()
 		{
-			_d.Dispose ();
+			_disposables.Dispose ();
 		}
 	}
 }

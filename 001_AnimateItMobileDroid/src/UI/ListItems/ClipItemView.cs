@@ -45,14 +45,14 @@ namespace AnimateItMobile.Droid.UI.ListItems
 
 					// Deactivation ends this lifetime, which disposes the loaded bitmap; the image
 					// view must not keep using it after that.
-					var refTeller = new LifetimeSource();
-					d(System.Reactive.Disposables.Disposable.Create(refTeller.EndLifetime));
+					var active = new LifetimeSource();
+					d(System.Reactive.Disposables.Disposable.Create(active.EndLifetime));
 
 					LoadPosterFrameAsyncThen(cachedImage =>
 					{
 						// A poster loaded after deactivation is dropped, so a recycled view never
 						// shows another clip's poster.
-						if (refTeller.Lifetime.IsDead)
+						if (active.Lifetime.IsDead)
 						{
 							cachedImage?.Dispose();
 							return;
@@ -62,7 +62,7 @@ namespace AnimateItMobile.Droid.UI.ListItems
 						// stays.
 						if (cachedImage != null)
 						{
-							refTeller.Lifetime.WhenDead(cachedImage.Dispose);
+							active.Lifetime.WhenDead(cachedImage.Dispose);
 							ClipPosterFrame.SetImageBitmap(cachedImage.AndroidBmp);
 						}
 						else

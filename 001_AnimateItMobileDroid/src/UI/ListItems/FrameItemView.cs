@@ -64,21 +64,21 @@ namespace AnimateItMobile.Droid.UI.ListItems
 			// Audio Cue Highlight
 			_audioHighlight = new ImageView(parent.Context);
 			_audioHighlight.SetBackgroundResource(Resource.Drawable.soundpic_small);
-			var lp = new RelativeLayout.LayoutParams(50, 50);
-			lp.AddRule(LayoutRules.AlignParentRight);
-			lp.AddRule(LayoutRules.AlignParentBottom);
-			_audioHighlight.LayoutParameters = lp;
+			var audioCueLayoutParams = new RelativeLayout.LayoutParams(50, 50);
+			audioCueLayoutParams.AddRule(LayoutRules.AlignParentRight);
+			audioCueLayoutParams.AddRule(LayoutRules.AlignParentBottom);
+			_audioHighlight.LayoutParameters = audioCueLayoutParams;
 			_audioHighlight.Visibility = ViewStates.Invisible;
 
 			container.AddView(_audioHighlight);
 
 			// Frame number
 			_frameNumber = new TextView(parent.Context);
-			var lp2 = new RelativeLayout.LayoutParams(50, 50);
-			lp2.AddRule(LayoutRules.AlignParentLeft);
-			lp2.AddRule(LayoutRules.AlignParentBottom);
-			lp2.LeftMargin = 8;
-			_frameNumber.LayoutParameters = lp2;
+			var frameNumberLayoutParams = new RelativeLayout.LayoutParams(50, 50);
+			frameNumberLayoutParams.AddRule(LayoutRules.AlignParentLeft);
+			frameNumberLayoutParams.AddRule(LayoutRules.AlignParentBottom);
+			frameNumberLayoutParams.LeftMargin = 8;
+			_frameNumber.LayoutParameters = frameNumberLayoutParams;
 			_frameNumber.SetTextColor(Color.White);
 			_frameNumber.SetTextSize(Android.Util.ComplexUnitType.Sp, 14);
 			container.AddView(_frameNumber);

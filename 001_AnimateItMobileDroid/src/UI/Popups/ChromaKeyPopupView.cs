@@ -25,15 +25,15 @@ namespace AnimateItMobile.Droid.UI.Popups
         public ChromaKeyPopupView(Activity context, ChromaKeyViewModelBase viewModel, BackgroundCache bgCache) 
             : base(context)
         {
-            var popup = LayoutInflater.From(context).Inflate(Resource.Layout.ChromaKeyPopup, null);
-            ContentView = popup;
-            var imageList = popup.FindViewById<RecyclerView>(Resource.Id.chromaBackgroundImageList);
-            var enabled = popup.FindViewById<CheckBox>(Resource.Id.chromaEnabledCheck);
-            var colorTolerance = popup.FindViewById<SeekBar>(Resource.Id.chromaColorToleranceBar);
-            var greyTolerance = popup.FindViewById<SeekBar>(Resource.Id.chromaGreyToleranceBar);
-            ImportBackground = popup.FindViewById<Button>(Resource.Id.chromaImportButton);
-            var chromaMode = popup.FindViewById<RadioGroup>(Resource.Id.chromaModeRadioGroup);
-            ChromaUpgrade = popup.FindViewById<ImageView>(Resource.Id.chromaUpgradeImageView);
+            var contentView = LayoutInflater.From(context).Inflate(Resource.Layout.ChromaKeyPopup, null);
+            ContentView = contentView;
+            var imageList = contentView.FindViewById<RecyclerView>(Resource.Id.chromaBackgroundImageList);
+            var enabled = contentView.FindViewById<CheckBox>(Resource.Id.chromaEnabledCheck);
+            var colorTolerance = contentView.FindViewById<SeekBar>(Resource.Id.chromaColorToleranceBar);
+            var greyTolerance = contentView.FindViewById<SeekBar>(Resource.Id.chromaGreyToleranceBar);
+            ImportBackground = contentView.FindViewById<Button>(Resource.Id.chromaImportButton);
+            var chromaMode = contentView.FindViewById<RadioGroup>(Resource.Id.chromaModeRadioGroup);
+            ChromaUpgrade = contentView.FindViewById<ImageView>(Resource.Id.chromaUpgradeImageView);
 
             Width = UnitConversion.DpToPixels(context, 250);
             Height = ViewGroup.LayoutParams.WrapContent;
@@ -64,7 +64,7 @@ namespace AnimateItMobile.Droid.UI.Popups
                     greyTolerance.Progress = (int)Math.Round(x.Value.GreyTolerance * 100);
                 });
 
-            chromaMode.CheckedChange += (s2, ev2) =>
+            chromaMode.CheckedChange += (s, args) =>
             {
                 viewModel.ChromaConfig = viewModel.ChromaConfig.UpdateColor(ChromaColorForId(chromaMode.CheckedRadioButtonId));
             };
@@ -80,14 +80,14 @@ namespace AnimateItMobile.Droid.UI.Popups
                 }
                 viewModel.ChromaConfig = viewModel.ChromaConfig.UpdateEnabled(ev2.IsChecked);
             };
-            colorTolerance.ProgressChanged += (s2, ev2) =>
+            colorTolerance.ProgressChanged += (s, args) =>
             {
                 // Reverses the scaling, so progress 35 becomes 0.35.
-                viewModel.ChromaConfig = viewModel.ChromaConfig.UpdateColorTolerance(ev2.Progress / 100.0);
+                viewModel.ChromaConfig = viewModel.ChromaConfig.UpdateColorTolerance(args.Progress / 100.0);
             };
-            greyTolerance.ProgressChanged += (s2, ev2) =>
+            greyTolerance.ProgressChanged += (s, args) =>
             {
-                viewModel.ChromaConfig = viewModel.ChromaConfig.UpdateGreyTolerance(ev2.Progress / 100.0);
+                viewModel.ChromaConfig = viewModel.ChromaConfig.UpdateGreyTolerance(args.Progress / 100.0);
             };
         }
 

@@ -31,11 +31,11 @@ namespace AnimateItMobile.Droid.UI.Popups
 			// The current orientation must have a mapping entry, otherwise FindItem finds no item
 			// to check.
 			popup.Menu.FindItem(_mapping.GetId(viewModel.CaptureOrientation)).SetChecked(true);
-			popup.MenuItemClick += (sender2, args2) =>
+			popup.MenuItemClick += (sender, args) =>
 			{
 			    // The menu item id is mapped back to a DisplayTransform, so only ids in the
 			    // mapping are valid here.
-			    viewModel.CaptureOrientation = _mapping.GetVMValue(args2.Item.ItemId);
+			    viewModel.CaptureOrientation = _mapping.GetVMValue(args.Item.ItemId);
 		    };
 		    popup.Show();
 		}

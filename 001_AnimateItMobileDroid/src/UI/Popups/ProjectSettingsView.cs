@@ -60,13 +60,13 @@ namespace AnimateItMobile.Droid.UI.Popups
 
             // ProgressChanged also fires when the bind sets Progress from FpsPercent, not only on
             // user drags.
-            var observeBeats = Observable.FromEventPattern<SeekBar.ProgressChangedEventArgs>(
+            var progressChanged = Observable.FromEventPattern<SeekBar.ProgressChangedEventArgs>(
                     h => this.FrameRateSlider.ProgressChanged += h,
                     h => this.FrameRateSlider.ProgressChanged -= h
                 );
 
             // bind the scalar
-            this.Bind(ViewModel, vm => vm.FpsPercent, v => v.FrameRateSlider.Progress, observeBeats);
+            this.Bind(ViewModel, vm => vm.FpsPercent, v => v.FrameRateSlider.Progress, progressChanged);
 
             var aspectMapping = new ViewIdMapping<ProjectAspectRatio>()
                     .Add(ProjectAspectRatio.Standard, Resource.Id.RadioAspectSettings4by3)

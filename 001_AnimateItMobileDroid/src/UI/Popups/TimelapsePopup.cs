@@ -49,13 +49,13 @@ namespace AnimateItMobile.Droid.UI.Popups
 
             // ProgressChanged fires for user drags and for programmatic Progress sets, so the bind
             // also sees its own writes back from the view model.
-            var observeBeats = Observable.FromEventPattern<SeekBar.ProgressChangedEventArgs>(
+            var progressChanged = Observable.FromEventPattern<SeekBar.ProgressChangedEventArgs>(
                     h => this.CaptureTimelapse.ProgressChanged += h,
                     h => this.CaptureTimelapse.ProgressChanged -= h
                 );
 
             // bind the scalar
-            this.Bind(ViewModel, vm => vm.TimelapseDelayIndex, v => v.CaptureTimelapse.Progress, observeBeats);
+            this.Bind(ViewModel, vm => vm.TimelapseDelayIndex, v => v.CaptureTimelapse.Progress, progressChanged);
         }
 
         public TextView CaptureTimelapseText { get; set; }
