@@ -15,7 +15,7 @@ namespace AnimateItMobile.Droid.ReactiveUIExtras
             get { return _ViewModel; }
             // The literal "ViewModel" must stay equal to the property name if the property is
             // renamed.
-            set { IReactiveObjectExtensionsCopy.RaiseAndSetIfChanged(this, ref _ViewModel, value, "ViewModel"); }
+            set { IReactiveObjectExtensions.RaiseAndSetIfChanged(this, ref _ViewModel, value, "ViewModel"); }
         }
 
         object IViewFor.ViewModel {

@@ -122,7 +122,7 @@ namespace AnimateItMobile.Droid.UI.Activities
 
 			// Prepare mode waits for the scan to yield a content uri before returning it as the
 			// result.
-			AnimateItMobile.Droid.ReactiveUIExtras.MediaScannerConnection2.ScanFile(this, new[] { filePath }, new[] { "video/mp4" }, (path, uri) => {
+			AnimateItMobile.Droid.ReactiveUIExtras.MediaScannerHelper.ScanFile(this, new[] { filePath }, new[] { "video/mp4" }, (path, uri) => {
 				Intent resultIntent = new Intent();
 				resultIntent.PutExtra("uri", uri.ToString());
 				SetResult(Result.Ok, resultIntent);

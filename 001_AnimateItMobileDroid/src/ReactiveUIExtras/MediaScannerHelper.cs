@@ -6,7 +6,7 @@ using Uri = Android.Net.Uri;
 
 namespace AnimateItMobile.Droid.ReactiveUIExtras
 {
-    public static class MediaScannerConnection2
+    public static class MediaScannerHelper
     {
         public static void ScanFile(Context context, string[] paths, string[] mimeTypes, Action<string, Uri> scanCompleted)
         {
