@@ -360,8 +360,8 @@ namespace AnimateItMobile.Droid.UI.Activities
 
 	/// <summary>
 	/// Opens the system chooser for any image type and waits for the result; request code
-	/// IntentId.ImportBackground is passed to StartActivityForResultAsync. Cancelling or returning no data leaves the
-	/// backgrounds unchanged.
+	/// IntentId.ImportBackground is passed to StartActivityForResultAsync. Cancelling or
+	/// returning no data leaves the backgrounds unchanged.
 	/// </summary>
 	async void ImportBackground()
 	{
